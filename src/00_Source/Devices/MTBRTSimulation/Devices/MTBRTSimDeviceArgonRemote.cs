@@ -1,0 +1,59 @@
+using CZCANSRVLib;
+using System.Xml;
+using ZENLELIO.MTB.Instruments.DeviceInterface;
+
+namespace ZENLELIO.MTB.Simulation
+{
+    public class MTBRTSimDeviceArgonRemote : MTBSimBaseCan29
+    {
+        public MTBRTSimDeviceArgonRemote(CZCom_PortType portType, int portNumber, int baudRate, bool handShake, string IPAddr_USB, int RS232DataBits, int RS232Parity, int RS232StopBits)
+            : base(0,
+        portType, portNumber, 
+        baudRate, handShake,
+        IPAddr_USB, 
+        RS232DataBits, RS232Parity, RS232StopBits)
+        {
+            MTBSimCan29BIOS bios = new MTBSimCan29BIOS(this,
+                "X86-Esther",
+                "01.000",
+                "02/16/2010",
+                "AT2_BIOS Sim",
+                "01.001",
+                "02/16/2010",
+                "AT2_ApoTome Sim");
+            AddComponent(bios);
+            MTBSimCan29DescriptorCommands descriptor = new MTBSimCan29DescriptorCommands(this,
+                MTBRTSimServoCommands.CreateServoDefaultDescriptor());
+            AddComponent(descriptor);
+            MTBRTSimRelaisCommands relais1 = new MTBRTSimRelaisCommands(this, 0x01);
+            AddComponent(relais1);
+
+            for (byte i = 1; i <= 3; i++)
+            {
+                MTBRTSimPortExpanderCommands portExpander = new MTBRTSimPortExpanderCommands(this, i);
+                AddComponent(portExpander);
+            }
+
+            for (byte i = 1; i <= 2; i++)
+            {
+                MTBRTSimDacCommands dac = new MTBRTSimDacCommands(this, i);
+                AddComponent(dac);
+            }
+
+            byte[] adcs = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x80};
+            foreach (var adc in adcs)
+            {
+                MTBRTSimAdcCommands adcComponent = new MTBRTSimAdcCommands(this, adc);
+                AddComponent(adcComponent);
+            }
+        }
+
+        public override void InitFromXML(XmlNode node)
+        {
+            base.InitFromXML(node);
+            SimPort.SimAddress = short.Parse(node.ParentNode.Attributes["CanNode"].InnerText);
+            foreach (IMTBSimComponent x in Components)
+                x.InitFromXML(node);
+        }
+    }
+}

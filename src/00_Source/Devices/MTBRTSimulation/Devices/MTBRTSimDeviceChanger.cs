@@ -1,0 +1,46 @@
+using System.Xml;
+using CZCANSRVLib;
+using ZENLELIO.MTB.Instruments.DeviceInterface;
+
+namespace ZENLELIO.MTB.Simulation
+{
+    public class MTBRTSimDeviceChanger : MTBSimBaseCan29
+    {
+            public MTBRTSimDeviceChanger(CZCom_PortType portType, int portNumber, int baudRate, bool handShake, string IPAddr_USB, int RS232DataBits, int RS232Parity, int RS232StopBits)
+            : base(0,
+                     portType, portNumber, 
+                     baudRate, handShake,
+                     IPAddr_USB, 
+                     RS232DataBits, RS232Parity, RS232StopBits)
+        {
+            MTBSimCan29BIOS bios = new MTBSimCan29BIOS(this,
+                "X86-Esther",
+                "01.000",
+                "02/16/2010",
+                "AT2_BIOS Sim",
+                "01.001",
+                "02/16/2010",
+                "AT2_ApoTome Sim");
+            AddComponent(bios);
+            MTBSimCan29DescriptorCommands descriptor = new MTBSimCan29DescriptorCommands(this,
+                MTBRTSimServoCommands.CreateServoDefaultDescriptor());
+            AddComponent(descriptor);
+
+            MTBRTSimServoCommands motor1 = new MTBRTSimServoCommands(this, 1);
+            AddComponent(motor1);
+            MTBRTSimServoCommands motor2 = new MTBRTSimServoCommands(this, 2);
+            AddComponent(motor2);            
+            MTBRTSimAdcCommands adc = new MTBRTSimAdcCommands(this, 0x80);
+            AddComponent(adc);
+  
+        }
+
+        public override void InitFromXML(XmlNode node) 
+        {
+            base.InitFromXML(node);
+            SimPort.SimAddress = short.Parse(node.ParentNode.Attributes["CanNode"].InnerText);
+            foreach (IMTBSimComponent x in Components)
+                x.InitFromXML(node);
+        }
+    }
+}

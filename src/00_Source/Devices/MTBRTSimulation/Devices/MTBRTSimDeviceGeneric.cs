@@ -1,0 +1,30 @@
+using CZCANSRVLib;
+using System.Xml.XPath;
+using log4net;
+using ZENLELIO.MTB.Instruments.DeviceInterface;
+using System.Xml;
+
+namespace ZENLELIO.MTB.Simulation
+{
+    public class MTBRTSimDeviceGeneric : MTBSimBaseCan29
+    {
+        private MTBSimCan29BIOS bios;
+        private MTBSimCan29DescriptorCommands descriptor;
+
+        public MTBRTSimDeviceGeneric(CZCom_PortType portType, int portNumber, int baudRate, bool handShake, string IPAddr_USB, int RS232DataBits, int RS232Parity, int RS232StopBits) : base(0, portType, portNumber, baudRate, handShake, IPAddr_USB, RS232DataBits, RS232Parity, RS232StopBits)
+        {
+            bios = new MTBSimCan29BIOS(this, "X86-Esther", "01.000", "02/16/2010", "AT2_BIOS Sim", "01.001", "02/16/2010", "AT2_ApoTome Sim");                                    
+            AddComponent(bios);
+            descriptor = new MTBSimCan29DescriptorCommands(this, MTBRTSimServoCommands.CreateServoDefaultDescriptor());
+            AddComponent(descriptor);
+        }
+
+        public override void InitFromXML(XmlNode node)
+        {
+            base.InitFromXML(node);
+            SimPort.SimAddress = short.Parse(node.ParentNode.Attributes["CanNode"].InnerText);
+            foreach (IMTBSimComponent x in Components)
+                x.InitFromXML(node);           
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using CZCANSRVLib;
+using ZENLELIO.MTB.Instruments.DeviceInterface;
+using System.Xml;
+
+namespace ZENLELIO.MTB.Simulation
+{
+    public class MTBRTSimDeviceZoomSR : MTBSimBaseCan29
+    {
+        public MTBRTSimDeviceZoomSR(CZCom_PortType portType, int portNumber, int baudRate, bool handShake, string IPAddr_USB, int RS232DataBits, int RS232Parity, int RS232StopBits)
+            : base(0,
+        portType, portNumber,
+        baudRate, handShake,
+        IPAddr_USB, 
+        RS232DataBits, RS232Parity, RS232StopBits)
+        {
+            MTBSimCan29BIOS bios = new MTBSimCan29BIOS(this,
+                "X86-Esther",
+                "01.000",
+                "02/16/2010",
+                "AT2_BIOS Sim",
+                "01.001",
+                "02/16/2010",
+                "AT2_ApoTome Sim");
+            AddComponent(bios);
+            MTBSimCan29DescriptorCommands descriptor = new MTBSimCan29DescriptorCommands(this,
+                MTBRTSimServoCommands.CreateServoDefaultDescriptor());
+            AddComponent(descriptor);
+            MTBRTSimCan29ServoCommands motor = new MTBRTSimCan29ServoCommands(this, 1);                                    
+            AddComponent(motor);
+            MTBRTSimCan29ServoCommands motor2 = new MTBRTSimCan29ServoCommands(this, 2);                        
+            AddComponent(motor2);
+            MTBRTSimCan29ServoCommands motor3 = new MTBRTSimCan29ServoCommands(this, 3);
+            AddComponent(motor3);  
+        }
+
+        public override void InitFromXML(XmlNode node)
+        {
+            base.InitFromXML(node);
+            SimPort.SimAddress = short.Parse(node.ParentNode.Attributes["CanNode"].InnerText);
+            foreach (IMTBSimComponent x in Components)
+                x.InitFromXML(node);
+        }
+    }
+}
