@@ -8,7 +8,7 @@ namespace ZENLELIO.MTB.Simulation
     /// <summary>
     /// Simulation for the Chameleon Discovery-Laser
     /// </summary>
-    public class MTBSimLaserCoherentChameleonDiscovery : MTBSimLaserCoherentChameleonBase
+    public class MTBSimLaserCoherentChameleonDiscoveryDual : MTBSimLaserCoherentChameleonBase
     {
         /// <summary>
         /// logging framework: log4net
@@ -27,7 +27,7 @@ namespace ZENLELIO.MTB.Simulation
         /// Constructor
         /// </summary>
         /// <param name="simBase"></param>
-        public MTBSimLaserCoherentChameleonDiscovery(MTBSimBaseString simBase)
+        public MTBSimLaserCoherentChameleonDiscoveryDual(MTBSimBaseString simBase)
             : base(simBase)
         {
             // Values are for the Dual version

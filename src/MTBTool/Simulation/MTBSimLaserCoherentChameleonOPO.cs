@@ -9,7 +9,7 @@ namespace ZENLELIO.MTB.Simulation
     /// <summary>
     /// Simulation for the OPO-Laser from Coherent Chameleon
     /// </summary>
-    public class MTBSimLaserCoherentChameleonOPO : IMTBSimComponent, IMTBSimStringComponent
+    public class MTBSimLaserAPEChameleonOPO : IMTBSimComponent, IMTBSimStringComponent
     {
         /// <summary>
         /// logging framework: log4net
@@ -30,7 +30,7 @@ namespace ZENLELIO.MTB.Simulation
         /// Constructor for the driver
         /// </summary>
         /// <param name="simBase"></param>
-        public MTBSimLaserCoherentChameleonOPO(MTBSimBaseString simBase)
+        public MTBSimLaserAPEChameleonOPO(MTBSimBaseString simBase)
         {
             m_SimBase = simBase;
 

@@ -10,6 +10,8 @@ namespace ZENLELIO.MTB.Simulation
     public partial class MTBSimLaserCoherentChameleonOPO : MTBSimLaserCoherentChameleonBase
     {
         #region Fields
+        // head hours the simulated laser reports, as the Ultra Vision answers ?HH
+        private const int DEFAULT_HEADHOURS = 42;
         #endregion
 
         #region Logging

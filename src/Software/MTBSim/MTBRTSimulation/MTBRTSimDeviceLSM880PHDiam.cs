@@ -1,7 +1,6 @@
 using System;
 
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.MicControl.CAN29;
 
 using CZCANSRVLib;
 

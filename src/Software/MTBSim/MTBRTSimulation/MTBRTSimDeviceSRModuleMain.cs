@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.MicControl.CAN29;
 
 using CZCANSRVLib;
 

@@ -1,7 +1,6 @@
 using System.Text;
 
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.MicControl.CAN29;
 
 using log4net;
 using log4net.Config;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Text;
 using System.Globalization;
-using Zenlelio.IMT.MTB.Simulation;
 using System.Reflection;
 using log4net;
 

@@ -1,6 +1,5 @@
 using CZCANSRVLib;
 using System.Xml;
-using ZENLELIO.MTB.Instruments.DeviceInterface;
 
 namespace ZENLELIO.MTB.Simulation
 {

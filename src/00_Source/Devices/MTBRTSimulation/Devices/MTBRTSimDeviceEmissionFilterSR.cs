@@ -1,6 +1,5 @@
 using System.Xml;
 using CZCANSRVLib;
-using ZENLELIO.MTB.Instruments.DeviceInterface;
 
 namespace ZENLELIO.MTB.Simulation
 {

@@ -1,7 +1,6 @@
 using CZCANSRVLib;
 using System.Xml.XPath;
 using log4net;
-using ZENLELIO.MTB.Instruments.DeviceInterface;
 using System.Xml;
 
 namespace ZENLELIO.MTB.Simulation

@@ -1,4 +1,3 @@
-using ZENLELIO.MTB.Instruments.DeviceInterface;
 using CZCANSRVLib;
 using System.Xml;
 

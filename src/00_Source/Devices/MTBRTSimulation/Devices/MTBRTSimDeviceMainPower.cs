@@ -1,5 +1,4 @@
 using CZCANSRVLib;
-using ZENLELIO.MTB.Instruments.DeviceInterface;
 using System.Xml;
 
 namespace ZENLELIO.MTB.Simulation

@@ -1,5 +1,4 @@
 using System;
-using ZENLELIO.MTB.Instruments.DeviceInterface;
 using System.Xml;
 using CZCANSRVLib;
 

@@ -2,7 +2,6 @@ using CZCANSRVLib;
 using log4net;
 using System.Xml.XPath;
 using System.Xml;
-using ZENLELIO.MTB.Instruments.DeviceInterface;
 
 namespace ZENLELIO.MTB.Simulation
 {

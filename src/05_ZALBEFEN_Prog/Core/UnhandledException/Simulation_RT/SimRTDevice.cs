@@ -184,7 +184,7 @@ namespace ZENLELIO.MTB.Simulation
             {
                 UInt16 descrIdServo = UInt16.Parse(xDescriptorNode.Attributes["DescriptorId"].Value, System.Globalization.NumberStyles.AllowHexSpecifier);
 
-                var descCmd = ((simDevice as MTBSimBase).Components.ToArray().FirstOrDefault(x => x is MTBSimCan29DescriptorCommands)) as MTBSimCan29DescriptorCommands;
+                var descCmd = ((simDevice as MTBRTSimBase).Components.ToArray().FirstOrDefault(x => x is MTBSimCan29DescriptorCommands)) as MTBSimCan29DescriptorCommands;
                 if (descCmd != null)
                 {
 
