@@ -120,9 +120,9 @@ namespace MTBSimulation.Tests
         /// <summary>
         /// Creates a device as the host does, initializes it from its configuration and starts it.
         /// </summary>
-        public static T Start<T>(CZCom_PortType portType, int portNumber, XmlNode config) where T : IMTBSimDevice
+        public static IMTBSimDevice Start(Type deviceType, CZCom_PortType portType, int portNumber, XmlNode config)
         {
-            T device = (T)Activator.CreateInstance(typeof(T), portType, portNumber, 9600, false, "", 8, 0, 1);
+            IMTBSimDevice device = (IMTBSimDevice)Activator.CreateInstance(deviceType, portType, portNumber, 9600, false, "", 8, 0, 1);
             device.InitFromXML(config);
             device.StartSimulation();
             return device;

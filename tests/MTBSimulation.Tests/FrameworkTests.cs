@@ -120,7 +120,7 @@ namespace MTBSimulation.Tests
         [Fact]
         public void TextIsSplitIntoCommandsAtTheTerminator()
         {
-            Start<MTBSimDeviceLaserSpectraMaiTai>(CZCom_PortType.CZCom_PortType_RS232, 1);
+            Driver.Start(typeof(MTBSimDeviceLaserSpectraMaiTai), CZCom_PortType.CZCom_PortType_RS232, 1, Driver.Config(0, ""));
             Driver driver = new Driver(CZCom_PortType.CZCom_PortType_RS232, 1);
 
             Assert.Empty(driver.Send(0, 0, 0, 0, System.Text.Encoding.ASCII.GetBytes("READ:")));
@@ -131,12 +131,7 @@ namespace MTBSimulation.Tests
 
         private static void Start<T>(int portNumber, int canNode, string components) where T : IMTBSimDevice
         {
-            Driver.Start<T>(Can, portNumber, Driver.Config(canNode, components));
-        }
-
-        private static void Start<T>(CZCom_PortType portType, int portNumber) where T : IMTBSimDevice
-        {
-            Driver.Start<T>(portType, portNumber, Driver.Config(0, ""));
+            Driver.Start(typeof(T), Can, portNumber, Driver.Config(canNode, components));
         }
     }
 }

@@ -188,7 +188,7 @@ namespace ZENLELIO.MTB.Simulation
                                 break;
                         }
                     }
-                    break;
+                    return true;
 
                 case "?PS":
                 case "?PART SERVICED":
@@ -218,7 +218,7 @@ namespace ZENLELIO.MTB.Simulation
                 case "?SC":
                 case "?SCANNER TYPE":
                     SendAnswer(m_ScannerType.ToString(CultureInfo.InvariantCulture), cmd, procID);
-                    break;
+                    return true;
 
                 case "?SA":
                 case "?SCANNER AUTO":
