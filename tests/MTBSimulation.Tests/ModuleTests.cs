@@ -95,6 +95,7 @@ namespace MTBSimulation.Tests
             Driver driver = Start(deviceType);
             short module = (short)address;
 
+            Assert.Equal(new byte[] { 2, 0, 1 }, driver.Ask(module, 25, 80, 0, 2).Data);
             Assert.Equal(new byte[] { 2, 0, 1 }, driver.Ask(module, 24, 80, 2, 2).Data);
             Assert.Equal(new byte[] { 2, 0, 3 }, driver.Ask(module, 25, 81, 2, 2, 0, 3).Data);
             Assert.Equal(new byte[] { 2, 0, 3 }, driver.Ask(module, 24, 80, 2, 2).Data);

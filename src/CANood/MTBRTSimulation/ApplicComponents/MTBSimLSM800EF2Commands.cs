@@ -230,7 +230,7 @@ namespace ZENLELIO.MTB.Simulation
                         if (CmdClass == (short)MTBCAN29.CMD_SETGET)
                         {
                             Int16 SwitchedOn = 1;
-                            m_CSBase.Can29Answer(AnswerSet, CmdNr, cmdSubNr, procID, Err, dataBytes, Axis, SwitchedOn);
+                            m_CSBase.Can29Answer(AnswerSet, CmdNr, cmdSubNr, procID, Err, Axis, SwitchedOn);
                             return true;
                         }
                         else if (CmdClass == (short)MTBCAN29.CMD_ERR)
