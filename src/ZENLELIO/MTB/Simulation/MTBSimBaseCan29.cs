@@ -110,7 +110,7 @@ namespace ZENLELIO.MTB.Simulation
         /// </summary>
         public void Can29Answer(short CmdClass, short CmdNr, short cmdSubNr, short procID, short errorCode, params object[] data)
         {
-            SimPort.SendMsg(m_SourceAddr, CmdClass, CmdNr, cmdSubNr, procID, errorCode, MTBTool.ConvertCan29Data(data));
+            Can29Send(m_SourceAddr, CmdClass, CmdNr, cmdSubNr, procID, errorCode, data);
         }
 
         /// <summary>
