@@ -91,6 +91,7 @@ namespace ZENLELIO.MTB.Simulation
         {
             string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             int before = m_Received;
+            bool sending = false;
             try
             {
                 if (words[0] == "can" && words.Length >= 6)
@@ -101,12 +102,15 @@ namespace ZENLELIO.MTB.Simulation
                         data[i] = checked((byte)Number(words[6 + i]));
                     }
                     CZComPort port = Connect(CZCom_PortType.CZCOM_PORT_CAN, Number(words[1]));
-                    port.SendMsg((short)Number(words[2]), (short)Number(words[3]), (short)Number(words[4]), (short)Number(words[5]), HostProcID, 0, data);
+                    short destAddr = (short)Number(words[2]), cmdClass = (short)Number(words[3]), cmdNr = (short)Number(words[4]), cmdSubNr = (short)Number(words[5]);
+                    sending = true;
+                    port.SendMsg(destAddr, cmdClass, cmdNr, cmdSubNr, HostProcID, 0, data);
                 }
                 else if (words[0] == "str" && words.Length >= 3)
                 {
                     string text = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries)[2];
                     CZComPort port = Connect(CZCom_PortType.CZCom_PortType_RS232, Number(words[1]));
+                    sending = true;
                     port.SendMsg(0, 0, 0, 0, HostProcID, 0, Encoding.ASCII.GetBytes(text + "\n"));
                 }
                 else
@@ -115,7 +119,7 @@ namespace ZENLELIO.MTB.Simulation
                     return;
                 }
             }
-            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            catch (Exception ex) when (!sending && (ex is FormatException || ex is OverflowException))
             {
                 Console.WriteLine("can't read: {0}", line);
                 return;

@@ -118,15 +118,28 @@ namespace MTBSimulation.Tests
         }
 
         [Fact]
-        public void TextIsSplitIntoCommandsAtTheTerminator()
+        public void TextIsSplitIntoCommandsAtTheTerminatorEachHandedOnOnce()
         {
-            Driver.Start(typeof(MTBSimDeviceLaserSpectraMaiTai), CZCom_PortType.CZCom_PortType_RS232, 1, Driver.Config(0, ""));
+            MTBRTSimBase device = (MTBRTSimBase)Driver.Start(typeof(MTBSimDeviceLaserSpectraMaiTai), CZCom_PortType.CZCom_PortType_RS232, 1, Driver.Config(0, ""));
             Driver driver = new Driver(CZCom_PortType.CZCom_PortType_RS232, 1);
 
             Assert.Empty(driver.Send(0, 0, 0, 0, System.Text.Encoding.ASCII.GetBytes("READ:")));
             List<Received> answers = driver.Send(0, 0, 0, 0, System.Text.Encoding.ASCII.GetBytes("WAV?\nWAV:MIN?\nWAV:M"));
             Assert.Equal(new[] { "700nm\n", "690.000nm\n" }, answers.ConvertAll(a => a.Text));
             Assert.Equal(new[] { "1040.000nm\n" }, driver.Say("AX?"));
+
+            // a command on which a component throws is gone: the next one gets its own answer
+            device.Components.Insert(0, new ThrowingComponent());
+            Assert.Throws<FormatException>(() => driver.Say("BOOM"));
+            Assert.Equal(new[] { "700nm\n" }, driver.Say("READ:WAV?"));
+        }
+
+        private class ThrowingComponent : IMTBSimStringComponent
+        {
+            public bool ProcessCommand(string cmd, short procID)
+            {
+                return cmd == "BOOM" ? throw new FormatException(cmd) : false;
+            }
         }
 
         private static void Start<T>(int portNumber, int canNode, string components) where T : IMTBSimDevice

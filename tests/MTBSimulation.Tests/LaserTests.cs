@@ -73,6 +73,13 @@ namespace MTBSimulation.Tests
             Assert.Equal(new[] { "Chameleon>OM=FNR\r\n" }, laser.Say("OM=F"));
             Assert.Equal(new[] { "Chameleon>?OMNR\r\n", "Chameleon>?OMF\r\n" }, laser.Say("?OM"));
             Assert.Equal(new[] { "Chameleon>DC=5NR\r\n", "Chameleon>DC=5Command Error:DC=5\r\n" }, laser.Say("DC=5"));
+            Assert.Equal(new[] { "Chameleon>S=1NR\r\n" }, laser.Say("S=1"));
+            Assert.Equal("Chameleon>?S11\r\n", laser.Say("?S1")[1]);
+            Assert.Equal("Chameleon>?S21\r\n", laser.Say("?S2")[1]);
+            Assert.Equal(new[] { "Chameleon>O=3NR\r\n" }, laser.Say("O=3"));
+            Assert.Equal("Chameleon>?O11\r\n", laser.Say("?O1")[1]);
+            Assert.Equal("Chameleon>?O21\r\n", laser.Say("?O2")[1]);
+            Assert.Equal("Chameleon>?O30\r\n", laser.Say("?O3")[1]);
             Assert.Matches("^Chameleon>\\?HH\\d+s=\\d+[.,]\\d\\dh\r\n$", Single(laser.Say("?HH")));
         }
 

@@ -108,6 +108,7 @@ namespace ZENLELIO.MTB.Simulation
             {
                 string cmd = received.Substring(0, end);
                 received = received.Substring(end + 1);
+                m_Received.Clear().Append(received);
                 foreach (object component in Components)
                 {
                     IMTBSimStringComponent stringComponent = component as IMTBSimStringComponent;
@@ -117,7 +118,6 @@ namespace ZENLELIO.MTB.Simulation
                     }
                 }
             }
-            m_Received.Clear().Append(received);
         }
 
         #endregion

@@ -278,7 +278,7 @@ namespace ZENLELIO.MTB.Simulation
                 if (parameter == "0" || parameter == "1")
                 {
                     byte mask = Convert.ToByte(parameter ?? "0", 10);
-                    bool desiredState = ((mask & 0x20) == 0x20);
+                    bool desiredState = ((mask & 0x01) == 0x01);
                     if (desiredState == m_Shutter1IsOpen)
                     {
                         return base.ProcessCommand(cmd, procID);
@@ -301,7 +301,7 @@ namespace ZENLELIO.MTB.Simulation
                     || parameter == "3" || parameter == "4" || parameter == "5"
                     || parameter == "6" || parameter == "7")
                 {
-                    byte mask = Convert.ToByte(parameter ?? "0", 2);
+                    byte mask = Convert.ToByte(parameter ?? "0", 10);
 
                     m_EnableOutput1 = ((mask & 0x01) == 0x01);
                     m_EnableOutput2 = ((mask & 0x02) == 0x02);
