@@ -310,7 +310,7 @@ namespace ZENLELIO.MTB.Simulation
                     {
                         var s = GetParameter(trimmedCmd);
                         double position = 0.0;
-                        if ((s.Length > 0) && Double.TryParse(s, out position))
+                        if ((s.Length > 0) && Double.TryParse(s, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out position))
                         {
                             m_GDDUnit.SetCurrentWavelength((int)m_Wavelength.Value);
                             try

@@ -137,6 +137,19 @@ namespace MTBSimulation.Tests
             Assert.Empty(driver.Send(Node, 24, 80, 2, 9));
         }
 
+        [Fact]
+        public void RelayGivenItsCanIdAsTextAnswersForThatId()
+        {
+            int port = Interlocked.Increment(ref s_Port);
+            MTBRTSimDeviceGeneric device = new MTBRTSimDeviceGeneric(CZCom_PortType.CZCOM_PORT_CAN, port, 9600, false, "", 8, 0, 1);
+            device.AddComponent(new MTBRTSimRelaisCommands(device, "18", "2", 1));
+            device.InitFromXML(Driver.Config(Node, "<Component CANId=\"12\"/>"));
+            device.StartSimulation();
+            Driver driver = new Driver(CZCom_PortType.CZCOM_PORT_CAN, port);
+
+            Assert.Equal(new byte[] { 18, 1 }, driver.Ask(Node, 0x18, 0x53, 2, 18).Data);
+        }
+
         private static Driver Start(Type deviceType, string components)
         {
             int port = Interlocked.Increment(ref s_Port);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using CZCANSRVLib;
 using Xunit;
@@ -29,6 +30,7 @@ namespace MTBSimulation.Tests
             Assert.Empty(laser.Say("WAV 2000"));
             Assert.Equal("700nm\n", Single(laser.Say("READ:WAV?")));
             Assert.Equal("5.00 percent: mtrmov commanded, Soft limited at 9.45\n", Single(laser.Say("CONT:MTRMOV 5")));
+            Assert.Equal("12.50 percent: mtrmov commanded\n", Single(SayWithDecimalComma(laser, "CONT:MTRMOV 12.5")));
             Assert.Empty(laser.Say("FOO?"));
         }
 
@@ -46,6 +48,8 @@ namespace MTBSimulation.Tests
             Assert.Equal("36\n", Single(laser.Say("*STB?")));
             Assert.Empty(laser.Say("SERVOTIME 5000"));
             Assert.Equal("3600\n", Single(laser.Say("SERVOTIME?")));
+            Assert.Empty(SayWithDecimalComma(laser, "CONT:MTRMOV 30.5"));
+            Driver.WaitFor(() => Single(laser.Say("CONT:DSMPOS?")) == "30.50\n");
         }
 
         [Fact]
@@ -141,6 +145,20 @@ namespace MTBSimulation.Tests
             doc.LoadXml("<Device><Simulation Class=\"" + deviceType.Name + "\">" + settings + "</Simulation></Device>");
             Driver.Start(deviceType, CZCom_PortType.CZCom_PortType_RS232, port, doc.DocumentElement.FirstChild);
             return new Driver(CZCom_PortType.CZCom_PortType_RS232, port);
+        }
+
+        private static List<string> SayWithDecimalComma(Driver laser, string text)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                return laser.Say(text);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         private static string Single(List<string> lines)

@@ -27,6 +27,7 @@ namespace ZENLELIO.MTB.Simulation
     public MTBRTSimRelaisCommands(MTBSimBaseCan29 CSBase, String CanID, String Motorization, Int16 MaxPos)
     {
       this.simDevice = CSBase;
+      this.deviceId = Byte.Parse(CanID);
     }
 
     public MTBRTSimRelaisCommands(MTBSimBaseCan29 simDevice)

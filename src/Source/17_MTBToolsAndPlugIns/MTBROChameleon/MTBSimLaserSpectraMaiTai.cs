@@ -294,7 +294,7 @@ namespace ZENLELIO.MTB.Simulation
                 {
                     string param = GetParameter(cmdStr);
                     double dvalue = 0;
-                    if (param.Length > 0 && double.TryParse(param, out dvalue))
+                    if (param.Length > 0 && double.TryParse(param, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dvalue))
                     {
 
                         StringBuilder sb = new StringBuilder();
