@@ -26,7 +26,7 @@ namespace ZENLELIO.MTB.Simulation
         protected override void OnReceivedMsg(CZCom_MessageType type, short DestAddr,
             short SourceAddr, short CmdClass, short CmdNr, short cmdSubNr, short procID, object data)
         {
-            if (type == CZCom_MessageType.MSG_REQ)
+            if (type == CZCom_MessageType.CZCom_MessType_Data)
             {
                 if(!Convert.IsDBNull(data))
                 {
@@ -58,7 +58,7 @@ namespace ZENLELIO.MTB.Simulation
                 SimPort.StopBits = (short)this.m_RS232StopBits;
                 SimPort.ConnectSync(m_CanProcID, m_PortType, m_PortNumber, m_Baudrate);
             }
-            else if (m_PortType == CZCom_PortType.CZCOM_PORT_TCPIP)
+            else if (m_PortType == CZCom_PortType.CZCom_PortType_IP_TCP)
             {
                 SimPort.ConnectSync(m_CanProcID, m_PortType, m_PortNumber, m_IPAddr_USB);
             }

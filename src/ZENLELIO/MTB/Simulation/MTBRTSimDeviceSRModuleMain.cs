@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.Simulation
         protected override void OnReceivedMsg(CZCANSRVLib.CZCom_MessageType type, short DestAddr, short SourceAddr,
                     short CmdClass, short CmdNr, short cmdSubNr, short procID, object data)
         {
-            if (type == CZCANSRVLib.CZCom_MessageType.maReply)
+            if (type == CZCANSRVLib.CZCom_MessageType.CZCom_MessType_Data)
             {
                 if (!System.DBNull.Value.Equals(data))
                 {
@@ -64,7 +64,7 @@ namespace ZENLELIO.MTB.Simulation
             m_SimClass.Connect(m_PortType, m_PortNumber, m_IPAddr_USB);
             m_SimClass.SimulationMode = CZCANSRVLib.CZCom_SimulationMode.maFullSimulation;
 
-            if (m_PortType == CZCANSRVLib.CZCom_PortType.ptRS232)
+            if (m_PortType == CZCANSRVLib.CZCom_PortType.CZCom_PortType_RS232)
             {
                 this.SimPort.bHandshake = m_bHandshake;
                 this.SimPort.DataBits = (short)m_RS232DataBits;
@@ -72,7 +72,7 @@ namespace ZENLELIO.MTB.Simulation
                 this.SimPort.StopBits = (short)m_RS232StopBits;
                 this.SimPort.ConnectSync(m_CanProcID, m_PortType, m_PortNumber, m_Baudrate);
             }
-            else if (m_PortType == CZCANSRVLib.CZCom_PortType.ptEth_PYHSL38)
+            else if (m_PortType == CZCANSRVLib.CZCom_PortType.CZCom_PortType_IP_TCP)
             {
                 this.SimPort.ConnectSync(m_CanProcID, m_PortType, m_PortNumber, m_IPAddr_USB);
             }
