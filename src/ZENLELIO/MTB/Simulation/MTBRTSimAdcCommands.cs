@@ -53,7 +53,7 @@ namespace ZENLELIO.MTB.Simulation
                 if (CmdClass == 0x18)
                 {
                   Int32 maxDifference = (Int32)((maxPosition - minPosition) * 0.05);
-                  Int16 position = (Int16)(Int32)((maxPosition + minPosition) * 0.5 + random.Next(-maxDifference, maxDifference));
+                  Int16 position = (Int16)((maxPosition + minPosition) * 0.5 + random.Next(-maxDifference, maxDifference));
                   this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, position });
                   return true;
                 }

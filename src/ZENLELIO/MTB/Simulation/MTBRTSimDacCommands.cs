@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.Simulation
             {
                 var descriptorID = ushort.Parse(subNode.Attributes["DescriptorId"].Value, NumberStyles.AllowHexSpecifier);
 
-                var descriptorCommands = ((MTBRTSimBase)this.simDevice).Components.ToArray()
+                var descriptorCommands = this.simDevice.Components.ToArray()
                             .FirstOrDefault(x => x is MTBSimCan29DescriptorCommands) as MTBSimCan29DescriptorCommands;
 
                 if (descriptorCommands != null)

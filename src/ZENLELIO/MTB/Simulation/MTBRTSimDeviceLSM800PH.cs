@@ -8,12 +8,12 @@ namespace ZENLELIO.MTB.Simulation
     protected MTBSimCan29BIOS m_Bios;
 
     public MTBRTSimDeviceLSM800PH(CZCom_PortType portType, int portNumber, int baudRate, bool handShake, string IPAddr_USB, int RS232DataBits, int RS232Parity, int RS232StopBits)
-      : base((short) 214, portType, portNumber, baudRate, handShake, IPAddr_USB, RS232DataBits, RS232Parity, RS232StopBits)
+      : base(214, portType, portNumber, baudRate, handShake, IPAddr_USB, RS232DataBits, RS232Parity, RS232StopBits)
     {
-      this.m_Bios = new MTBSimCan29BIOS((MTBSimBaseCan29) this, "STM32F103", "01.000", "11/07/2012", "MCF RC1", "01.004", "10/02/2014", "MotorControl");
-      this.AddComponent((object) this.m_Bios);
+      this.m_Bios = new MTBSimCan29BIOS(this, "STM32F103", "01.000", "11/07/2012", "MCF RC1", "01.004", "10/02/2014", "MotorControl");
+      this.AddComponent(this.m_Bios);
       this.m_Commands = new MTBSimLSM800PHCommands(this);
-      this.AddComponent((object) this.m_Commands);
+      this.AddComponent(this.m_Commands);
     }
 
     protected override void OnReceivedMsg(CZCom_MessageType type, short DestAddr, short SourceAddr, short CmdClass, short CmdNr, short cmdSubNr, short procID, object data)
@@ -31,12 +31,12 @@ namespace ZENLELIO.MTB.Simulation
         this.SimPort.DataBits = (short) this.m_RS232DataBits;
         this.SimPort.Parity = (sbyte) this.m_RS232Parity;
         this.SimPort.StopBits = (short) this.m_RS232StopBits;
-        this.SimPort.ConnectSync(this.m_CanProcID, this.m_PortType, this.m_PortNumber, (object) this.m_Baudrate);
+        this.SimPort.ConnectSync(this.m_CanProcID, this.m_PortType, this.m_PortNumber, this.m_Baudrate);
       }
       else if (this.m_PortType == CZCom_PortType.CZCom_PortType_IP_TCP)
-        this.SimPort.ConnectSync(this.m_CanProcID, this.m_PortType, this.m_PortNumber, (object) this.m_IPAddr_USB);
+        this.SimPort.ConnectSync(this.m_CanProcID, this.m_PortType, this.m_PortNumber, this.m_IPAddr_USB);
       else
-        this.SimPort.ConnectSync(this.m_CanProcID, this.m_PortType, this.m_PortNumber, (object) this.m_IPAddr_USB);
+        this.SimPort.ConnectSync(this.m_CanProcID, this.m_PortType, this.m_PortNumber, this.m_IPAddr_USB);
     }
   }
 }

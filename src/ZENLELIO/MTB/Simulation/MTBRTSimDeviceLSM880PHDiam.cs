@@ -50,7 +50,7 @@ namespace ZENLELIO.MTB.Simulation
         {
             base.InitFromXML(node);
             SimPort.SimAddress = short.Parse(node.ParentNode.Attributes["CanNode"].InnerText);
-            ((MTBSimCAN29ComponentsBase)diam).InitFromXML(node);
+            diam.InitFromXML(node);
         }
         #endregion public methods
     }

@@ -28,7 +28,7 @@ namespace ZENLELIO.MTB.Simulation
 
             for (byte i = 0x1; i <= 0x7; i++)
             {
-                MTBRTSimShutterCommands shutter = new MTBRTSimShutterCommands(this, (byte)i);
+                MTBRTSimShutterCommands shutter = new MTBRTSimShutterCommands(this, i);
                 AddComponent(shutter);
             }
 

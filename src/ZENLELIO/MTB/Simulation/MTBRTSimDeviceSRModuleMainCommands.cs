@@ -27,7 +27,7 @@ namespace ZENLELIO.MTB.Simulation
             byte b0 = 0;
             if (dataBytes != null)
             {
-                b0 = (byte)dataBytes[0];
+                b0 = dataBytes[0];
             }
             short errorCode = 0;
             if (CmdNr == 2)
@@ -70,7 +70,7 @@ namespace ZENLELIO.MTB.Simulation
                 }
                 if (d != null)
                 {
-                    m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID, errorCode, d);
+                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, d);
                     return true;
                 }
             }
@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.Simulation
                     if ((cmdSubNr == 2)
                                 && (CmdClass == 25))
                     {
-                        m_CSBase.Can29Answer(((short)(9)), CmdNr, cmdSubNr, procID, errorCode, b0, dataBytes[1]);
+                        m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, b0, dataBytes[1]);
                         return true;
                     }
                 }
@@ -91,7 +91,7 @@ namespace ZENLELIO.MTB.Simulation
                                     && (CmdClass == 24))
                         {
                             MTBTool.ConvertCan29UShort(dataBytes, 0);
-                            m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID, errorCode, ((ushort)(0)));
+                            m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, ((ushort)(0)));
                             return true;
                         }
                     }
@@ -101,7 +101,7 @@ namespace ZENLELIO.MTB.Simulation
                                     && (CmdClass == 24))
                         {
                             ushort reg = MTBTool.ConvertCan29UShort(dataBytes, 0);
-                            byte btSubReg = (byte) dataBytes[2];
+                            byte btSubReg = dataBytes[2];
                             byte[] d = null;
                             if (reg == 1)
                             {
@@ -225,7 +225,7 @@ namespace ZENLELIO.MTB.Simulation
                             }
                             if (d != null)
                             {
-                                m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID, errorCode, dataBytes, d);
+                                m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, d);
                                 return true;
                             }
                         }}}}

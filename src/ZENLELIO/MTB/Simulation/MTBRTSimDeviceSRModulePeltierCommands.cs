@@ -31,7 +31,7 @@ namespace ZENLELIO.MTB.Simulation
     { }
     public virtual bool ProcessCommand(Int16 DestAddr, Int16 SourceAddr, Int16 CmdClass, Int16 CmdNr, Int16 cmdSubNr, Int16 procID, Byte[] dataBytes)
     {
-      Byte id = 0; if (dataBytes != null) { id = (Byte)dataBytes[0]; }
+      Byte id = 0; if (dataBytes != null) { id = dataBytes[0]; }
       Int16 s = 0;
 
       // List of Hardware Infos
@@ -82,7 +82,7 @@ namespace ZENLELIO.MTB.Simulation
       {
         if (cmdSubNr == 0x02 && CmdClass == 0x19)
         {
-          m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, s, new Object[] { id, (Byte)dataBytes[1] });
+          m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, s, new Object[] { id, dataBytes[1] });
           return true;
         }
       }
@@ -97,11 +97,11 @@ namespace ZENLELIO.MTB.Simulation
             Int16 sP = MTBTool.ConvertCan29Short(dataBytes, 1);
             if (id == 1)
             {
-              m_TargetTempPeltier1 = (Int16)MTBTool.ConvertCan29Short(dataBytes, 1);
+              m_TargetTempPeltier1 = MTBTool.ConvertCan29Short(dataBytes, 1);
             }
             else if (id == 2)
             {
-              m_TargetTempPeltier2 = (Int16)MTBTool.ConvertCan29Short(dataBytes, 1);
+              m_TargetTempPeltier2 = MTBTool.ConvertCan29Short(dataBytes, 1);
             }
             else
             {

@@ -31,13 +31,13 @@ namespace ZENLELIO.MTB.Simulation
 
             for (byte i = 1; i <= 4; i++)
             {
-                MTBRTSimPortExpanderCommands portExpander = new MTBRTSimPortExpanderCommands(this, (byte)i);
+                MTBRTSimPortExpanderCommands portExpander = new MTBRTSimPortExpanderCommands(this, i);
                 AddComponent(portExpander);
             }
 
             for (byte i = 1; i <= 3; i++)
             {
-                MTBRTSimRelaisCommands relais = new MTBRTSimRelaisCommands(this, (byte)i);
+                MTBRTSimRelaisCommands relais = new MTBRTSimRelaisCommands(this, i);
                 AddComponent(relais);
             }
 

@@ -52,7 +52,7 @@ namespace ZENLELIO.MTB.Simulation
                 if (CmdClass == 0x18)
                 {
                   UInt32 position = (UInt32)random.Next();
-                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, position }); ;
+                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, position });
                   return true;
                 }
                 break;
@@ -61,7 +61,7 @@ namespace ZENLELIO.MTB.Simulation
                 if (CmdClass == 0x18)
                 {
                   UInt32 position = (UInt32)random.Next();
-                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, position }); ;
+                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, position });
                   return true;
                 }
                 break;
@@ -70,13 +70,13 @@ namespace ZENLELIO.MTB.Simulation
                 if (CmdClass == 0x19)
                 {
                   Byte[] answerData = new Byte[4];
-                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, answerData }); ;
+                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, answerData });
                   return true;
                 }
                 else if (CmdClass == 0x18)
                 {
                   Byte[] answerData = new Byte[4];
-                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, answerData }); ;
+                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, answerData });
                   return true;
                 }
                 break;

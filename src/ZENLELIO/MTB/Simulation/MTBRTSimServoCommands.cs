@@ -184,12 +184,12 @@ namespace ZENLELIO.MTB.Simulation
             {
                 UInt16 descrIdServo = UInt16.Parse(xDescriptorNode.Attributes["DescriptorId"].Value, System.Globalization.NumberStyles.AllowHexSpecifier);
 
-                var descCmd = ((simDevice as MTBRTSimBase).Components.ToArray().FirstOrDefault(x => x is MTBSimCan29DescriptorCommands)) as MTBSimCan29DescriptorCommands;
+                var descCmd = simDevice.Components.ToArray().FirstOrDefault(x => x is MTBSimCan29DescriptorCommands) as MTBSimCan29DescriptorCommands;
                 if (descCmd != null)
                 {
 
 
-                    descCmd.Descriptor.SubDescriptors.Add(descrIdServo, new MTBSimCan29Descriptor("dev" + deviceId, descrIdServo, (UInt16)0, (byte)0, (UInt16)0,
+                    descCmd.Descriptor.SubDescriptors.Add(descrIdServo, new MTBSimCan29Descriptor("dev" + deviceId, descrIdServo, 0, 0, 0,
                         new MTBSimCan29DescriptorEntry[]
                         {
                         

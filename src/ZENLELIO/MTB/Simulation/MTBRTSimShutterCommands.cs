@@ -10,7 +10,7 @@ namespace ZENLELIO.MTB.Simulation
     #region Fields
     readonly MTBSimBaseCan29 simDevice;
     readonly Byte deviceId;
-    private Byte position = (byte)1;
+    private Byte position = 1;
 
     #endregion Fields
 
@@ -54,7 +54,7 @@ namespace ZENLELIO.MTB.Simulation
               case 0x02:
                 if (CmdClass == 0x19)
                 {
-                  Byte newPos = (Byte)dataBytes[1];
+                  Byte newPos = dataBytes[1];
                   this.position = newPos;
                   this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, newPos });
                   return true;

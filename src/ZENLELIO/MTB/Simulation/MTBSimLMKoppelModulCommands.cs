@@ -87,11 +87,11 @@ namespace ZENLELIO.MTB.Simulation
                 if (this.m_isDirac2)
                 {
                     byte num = 1;
-                    this.m_CSBase.Can29Send((short) this.m_MonitoringCANAdr, 7, 0x54, 0x1f, (short) this.m_MonitoringProcId, 0, new object[] { num, (uint) this.m_Status });
+                    this.m_CSBase.Can29Send(this.m_MonitoringCANAdr, 7, 0x54, 0x1f, this.m_MonitoringProcId, 0, new object[] { num, (uint) this.m_Status });
                 }
                 else
                 {
-                    this.m_CSBase.Can29Send((short) this.m_MonitoringCANAdr, 7, 0x54, 1, (short) this.m_MonitoringProcId, 0, new object[] { (uint) this.m_Status });
+                    this.m_CSBase.Can29Send(this.m_MonitoringCANAdr, 7, 0x54, 1, this.m_MonitoringProcId, 0, new object[] { (uint) this.m_Status });
                 }
                 this.m_LastMonitoredStatus = this.m_Status;
             }

@@ -30,7 +30,7 @@ namespace ZENLELIO.MTB.Simulation
             byte b0 = 0;
             if (dataBytes != null)
             {
-                b0 = (byte)dataBytes[0];
+                b0 = dataBytes[0];
             }
             short errorCode = 0;
             if (((CmdNr == 21)
@@ -38,9 +38,9 @@ namespace ZENLELIO.MTB.Simulation
                         && (CmdClass == 24))
             {
                 ushort reg = MTBTool.ConvertCan29UShort(dataBytes, 0);
-                byte btSubReg = (byte) dataBytes[2];
+                byte btSubReg = dataBytes[2];
                 byte[] d = null;
-                switch (((ushort)(reg)))
+                switch (reg)
                 {
                     case 1:
                         switch (btSubReg)
@@ -186,12 +186,12 @@ namespace ZENLELIO.MTB.Simulation
                 }
                 if (d != null)
                 {
-                    m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID, errorCode, dataBytes, d);
+                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, d);
                     return true;
                 }
                 else
                 {
-                    m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID, errorCode, dataBytes, ((byte)(0)));
+                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, ((byte)(0)));
                     return true;
                 }
             }
@@ -206,7 +206,7 @@ namespace ZENLELIO.MTB.Simulation
                                     {
                                         case 25:
                                             short n = 1;
-                                            m_CSBase.Can29Answer(((short)(9)), CmdNr, cmdSubNr, procID,
+                                            m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID,
                                                errorCode, b0, n);
                                             return true;
                                         case 27:
@@ -218,7 +218,7 @@ namespace ZENLELIO.MTB.Simulation
                                     {
                                         case 24:
                                             ushort e = 2853;
-                                            m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID,
+                                            m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
                                                 errorCode, b0, e);
                                             return true;
                                     }
@@ -228,14 +228,14 @@ namespace ZENLELIO.MTB.Simulation
                                     {
                                         case 25:
                                             shutterPos = MTBTool.ConvertCan29Short(dataBytes, 1);
-                                            m_CSBase.Can29Answer(((short)(9)), CmdNr, cmdSubNr, procID,
+                                            m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID,
                                                 errorCode, b0, shutterPos);
                                             return true;
                                         case 27:
                                             shutterPos = MTBTool.ConvertCan29Short(dataBytes, 1);
                                             return true;
                                         case 24:
-                                            m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID,
+                                            m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
                                                 errorCode, b0, shutterPos);
                                             return true;
                                     }
@@ -253,13 +253,13 @@ namespace ZENLELIO.MTB.Simulation
                                         case 25:
                                             byte[] data;
                                             data = new byte[4];
-                                            m_CSBase.Can29Answer(((short)(9)), CmdNr, cmdSubNr, procID, 
+                                            m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, 
                                                 errorCode, b0, data);
                                             return true;
                                         case 24:
                                             byte[] data3;
                                             data3 = new byte[4];
-                                            m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID,
+                                            m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
                                                  errorCode, b0, data3);
                                             return true;
                                         case 27:
@@ -288,7 +288,7 @@ namespace ZENLELIO.MTB.Simulation
                                             msg = 3700;
                                             break;
                                     }
-                                    m_CSBase.Can29Answer(((short)(8)), CmdNr, cmdSubNr, procID,
+                                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
                                         errorCode, b0, msg);
                                     return true;
                                 }}

@@ -60,7 +60,7 @@ namespace ZENLELIO.MTB.Simulation
                             switch (IdSub)
                             {
                                 case (Byte)MTBCAN29.DEV_INFO_NAME:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("LSM 800-NTF2"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("LSM 800-NTF2"));//string typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_ADDR_TYPE:
                                     retvalue = MTBTool.ConvertCan29Data((Byte)5, (UInt16)1);//ui_16 typ 
@@ -69,10 +69,10 @@ namespace ZENLELIO.MTB.Simulation
                                     retvalue = MTBTool.ConvertCan29Data((Byte)5, (UInt16)1);//ui_16 typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_SW_TYPE:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)217);//ui_8 typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)217);//ui_8 typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_SUBDEVICE_COUNT:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8  
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8  
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_PROT_SUPP:
                                     retvalue = MTBTool.ConvertCan29Data((Byte)5, (UInt16)0);//uint16  
@@ -81,97 +81,97 @@ namespace ZENLELIO.MTB.Simulation
                                     retvalue = MTBTool.ConvertCan29Data((Byte)5, (UInt16)1);//uint16  
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_SW_VERSION_INT:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("D9_LSM 800-SBS2-SP_EF3_V01"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("D9_LSM 800-SBS2-SP_EF3_V01"));//string typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_BUILT:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)20140425);//uint32
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)20140425);//uint32
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_SERIAL:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("12345678"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("12345678"));//string typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_VALUES:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("000000-0000-000"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("000000-0000-000"));//string typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_BOARD_TYPE:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("STM32F103"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("STM32F103"));//string typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_RUN_LEVEL:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//ui_8 typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//ui_8 typ 
                                     break;
                                 case (Byte)MTBCAN29.DEV_INFO_HAS_DEBUG:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
                                     break;
                                 case 32:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
                                     break;
                                 case 33:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
                                     break;
                                 case 34:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
                                     break;
                                 case 35:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
                                     break;
                                 case 36:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
                                     break;
                                 case 37:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
                                     break;
                                 case 38:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)1);//uint8
                                     break;
                                 case 39:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
                                     break;
                                 case 48:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)256);//uint32
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)256);//uint32
                                     break;
                                 case 49:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)2048);//uint32
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)2048);//uint32
                                     break;
                                 case 50:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)2048);//uint32
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)2048);//uint32
                                     break;
                                 case 51:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)0);//uint32
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_32, (UInt32)0);//uint32
                                     break;
                                 case 64:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("RTX51 Tiny"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("RTX51 Tiny"));//string typ 
                                     break;
                                 case 65:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("V2.02-SFR_Koop"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("V2.02-SFR_Koop"));//string typ 
                                     break;
                                 case 66:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes(""));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes(""));//string typ 
                                     break;
                                 case 67:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes(""));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes(""));//string typ 
                                     break;
                                 case 68:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes(""));//string typ  
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes(""));//string typ  
                                     break;
                                 case 69:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("MCF RC1"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("MCF RC1"));//string typ 
                                     break;
                                 case 70:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("01.000"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("01.000"));//string typ 
                                     break;
                                 case 71:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("11/07/2012"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("11/07/2012"));//string typ 
                                     break;
                                 case 72:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("MotorControl"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("MotorControl"));//string typ 
                                     break;
                                 case 73:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("01.004"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("01.004"));//string typ 
                                     break;
                                 case 74:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("10/02/2014"));//string typ 
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_STR, System.Text.Encoding.ASCII.GetBytes("10/02/2014"));//string typ 
                                     break;
                                 case 75:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)0);//uint8
                                     break;
                             }
                             break;
@@ -179,7 +179,7 @@ namespace ZENLELIO.MTB.Simulation
                             switch (IdSub)
                             {
                                 case 22:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)3);//uint8  
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)3);//uint8  
                                     break;
                                 case 23:
                                     retvalue = MTBTool.ConvertCan29Data((Byte)5, (UInt16)16);//uint16  
@@ -190,7 +190,7 @@ namespace ZENLELIO.MTB.Simulation
                             switch (IdSub)
                             {
                                 case 22:
-                                    retvalue = MTBTool.ConvertCan29Data((Byte)(Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)3);//uint8  
+                                    retvalue = MTBTool.ConvertCan29Data((Byte)MTBCAN29.DATA_TYPE_UI_8, (byte)3);//uint8  
                                     break;
                                 case 23:
                                     retvalue = MTBTool.ConvertCan29Data((Byte)5, (UInt16)16);//uint16  

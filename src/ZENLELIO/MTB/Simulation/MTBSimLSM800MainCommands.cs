@@ -90,7 +90,7 @@ namespace ZENLELIO.MTB.Simulation
 
 				if (sAnswer != null)
 				{
-					m_CSBase.Can29Answer((short)8, (short)CmdNr, cmdSubNr, procID, daState, sAnswer);
+					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, sAnswer);
 					return true;
 				}
 			}
@@ -157,7 +157,7 @@ namespace ZENLELIO.MTB.Simulation
 						daState = 9;
 					}
 
-					m_CSBase.Can29Answer((short)8, (short)CmdNr, cmdSubNr, procID, daState, cmdServete, i16Ans);
+					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, cmdServete, i16Ans);
 					return true;
 				}
 			}
@@ -167,7 +167,7 @@ namespace ZENLELIO.MTB.Simulation
 				if (((cmdSubNr == 240)) && ((CmdClass == 24)))
 				{
 					var ui16ADC = MTBTool.ConvertCan29UShort(dataBytes, 0);
-					m_CSBase.Can29Answer((short)8, (short)CmdNr, cmdSubNr, procID, daState, ui16ADC, (ushort)0);
+					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, ui16ADC, (ushort)0);
 					return true;
 				}
 			}
@@ -460,7 +460,7 @@ namespace ZENLELIO.MTB.Simulation
 				}
 				if (bAnswer != null)
 				{
-					m_CSBase.Can29Answer((short)8, (short)CmdNr, cmdSubNr, procID, daState, dataBytes, bAnswer);
+					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, dataBytes, bAnswer);
 					return true;
 				}
 			}

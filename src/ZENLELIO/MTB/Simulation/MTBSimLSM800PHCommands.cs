@@ -350,12 +350,12 @@ namespace ZENLELIO.MTB.Simulation
 
 					if (bAnswer != null)
 					{
-						m_CSBase.Can29Answer((short)8, (short)CmdNr, cmdSubNr, procID, daState, dataBytes, bAnswer);
+						m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, dataBytes, bAnswer);
 						return true;
 					}
 					else
 					{
-						m_CSBase.Can29Answer((short)8, (short)CmdNr, cmdSubNr, procID, daState, dataBytes, (byte)0);
+						m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, dataBytes, (byte)0);
 						return true;
 					}
 				}
@@ -378,7 +378,7 @@ namespace ZENLELIO.MTB.Simulation
 					{
 						i16Ans = 37;
 					}
-					m_CSBase.Can29Answer((short)8, (short)CmdNr, cmdSubNr, procID, daState, cmdServete, i16Ans);
+					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, cmdServete, i16Ans);
 					return true;
 				}
 			}

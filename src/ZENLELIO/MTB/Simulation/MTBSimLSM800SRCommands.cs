@@ -66,7 +66,7 @@ namespace ZENLELIO.MTB.Simulation
                 {
                     //byte is used here as it is used by Zenlelio DLL as well. If the simulation should work with both interfaces 
                     //(DLL and CAN) it must be type byte here, too.
-                    subModule = (byte)dataBytes[0];
+                    subModule = dataBytes[0];
                 }
                 Int16 err = 0;
 

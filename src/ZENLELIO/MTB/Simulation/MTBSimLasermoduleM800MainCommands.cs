@@ -42,7 +42,7 @@ namespace ZENLELIO.MTB.Simulation
             Byte SimNr = 0;
             if (dataBytes != null)
             {
-                SimNr = (Byte)dataBytes[0];
+                SimNr = dataBytes[0];
             }
             Int16 results = 0;
 
@@ -132,7 +132,7 @@ namespace ZENLELIO.MTB.Simulation
                     UInt16 currentAOTFExtValue = (UInt16)((1023 % 1024) & 0x3ff);
 
                     m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, results,
-                        SimNr, (UInt16 )currentAOTFExtValue);
+                        SimNr, currentAOTFExtValue);
                     return true;
                 }
                 else if (cmdSubNr == 4 && CmdClass == 24)
