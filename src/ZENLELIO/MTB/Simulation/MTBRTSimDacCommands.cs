@@ -62,12 +62,10 @@ namespace ZENLELIO.MTB.Simulation
                     {
                         // 0 = cmdtype + devId 0x18 = MTBCan29Defs.paraDACGetOutput)
                         // 1..2 = value
-                        var answerMoveTo = position;
-
                         simDevice.Can29Answer(
                             8, // 8 = one can puh
                             CmdNr, cmdSubNr, procID, 0, // destinationAddress = 0,
-                            new object[] { deviceId, answerMoveTo }); // data
+                            new object[] { deviceId, position }); // data
                         return true;
                     }
 

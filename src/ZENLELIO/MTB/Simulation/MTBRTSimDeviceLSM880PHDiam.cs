@@ -19,16 +19,8 @@ namespace ZENLELIO.MTB.Simulation
             : base(0x00, portType, portNumber, baudRate, handShake, IPAddr_USB, RS232DataBits,
             RS232Parity, RS232StopBits)
         {
-            string partNo = "STM32F103";
-            string fwVersionMotor = "01.000";
-            string date = "11/07/2012";
-            string fwVersionCan = "MCF RC1";
-            string fwVersionCanDate = "01.004";
-            string fwVerisonCanDate = "10/02/2014";
-            string moduleType = "MotorControl";
-
             //create needed BIOS core
-            bios = new MTBSimCan29BIOS(this, partNo, fwVersionMotor, date, fwVersionCan, fwVersionCanDate, fwVerisonCanDate, moduleType);
+            bios = new MTBSimCan29BIOS(this, "STM32F103", "01.000", "11/07/2012", "MCF RC1", "01.004", "10/02/2014", "MotorControl");
             AddComponent(bios);
 
             // create descriptor

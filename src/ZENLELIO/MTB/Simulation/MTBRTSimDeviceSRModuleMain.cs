@@ -21,15 +21,7 @@ namespace ZENLELIO.MTB.Simulation
             : base(0xe0, portType, portNumber, baudRate, handShake, IPAddr_USB, RS232DataBits, 
             RS232Parity, RS232StopBits)
         {
-            string partNo = "STM32F103";
-            string fwVersionMotor = "01.000";
-            string date = "11/07/2012";
-            string fwVersionCan = "MCF RC1";
-            string fwVersionCanDate = "01.004";
-            string fwVerisonCanDate = "10/02/2014";
-            string moduleType = "MotorControl";
-
-            m_Bios = new MTBSimCan29BIOS(this, partNo, fwVersionMotor, date, fwVersionCan, fwVersionCanDate, fwVerisonCanDate, moduleType);
+            m_Bios = new MTBSimCan29BIOS(this, "STM32F103", "01.000", "11/07/2012", "MCF RC1", "01.004", "10/02/2014", "MotorControl");
             AddComponent(m_Bios);
 
             m_Commands = new MTBRTSimDeviceSRModuleMainCommands(this);

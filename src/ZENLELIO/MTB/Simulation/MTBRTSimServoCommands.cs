@@ -106,16 +106,14 @@ namespace ZENLELIO.MTB.Simulation
                         }
                         else if (CmdClass == 24)
                         {
-                            UInt16 value = this.position;
-                            this.simDevice.Can29Answer(8, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, value });
+                            this.simDevice.Can29Answer(8, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, this.position });
                             return true;
                         }
                         break;
                     case 5:
                         if (CmdClass == 25)
                         {
-                            UInt16 value = this.position;
-                            this.simDevice.Can29Answer(9, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, value });
+                            this.simDevice.Can29Answer(9, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, this.position });
                             return true;
                         }
                         else if (CmdClass == 27)
@@ -126,8 +124,7 @@ namespace ZENLELIO.MTB.Simulation
                     case 8:
                         if (CmdClass == 24)
                         {
-                            UInt16 value = this.maxPosition;
-                            this.simDevice.Can29Answer(8, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, value });
+                            this.simDevice.Can29Answer(8, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, this.maxPosition });
                             return true;
                         }
                         break;

@@ -61,8 +61,7 @@ namespace ZENLELIO.MTB.Simulation
                 }
                 else if (CmdClass == 0x18)
                 {
-                  Byte newPos = (Byte)this.position;
-                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, newPos });
+                  this.simDevice.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, 0, new Object[] { this.deviceId, this.position });
                   return true;
                 }
                 break;

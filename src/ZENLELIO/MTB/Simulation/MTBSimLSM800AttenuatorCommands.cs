@@ -251,16 +251,12 @@ namespace ZENLELIO.MTB.Simulation
                                     switch (CmdClass)
                                     {
                                         case 25:
-                                            byte[] data;
-                                            data = new byte[4];
                                             m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, 
-                                                errorCode, b0, data);
+                                                errorCode, b0, new byte[4]);
                                             return true;
                                         case 24:
-                                            byte[] data3;
-                                            data3 = new byte[4];
                                             m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
-                                                 errorCode, b0, data3);
+                                                 errorCode, b0, new byte[4]);
                                             return true;
                                         case 27:
                                             return true;
