@@ -24,53 +24,53 @@ namespace ZENLELIO.MTB.Simulation
         public virtual bool ProcessCommand(short DestAddr, short SourceAddr, short CmdClass, short CmdNr, 
             short cmdSubNr, short procID, byte[] dataBytes)
         {
-            byte b0 = 0;
+            byte axis = 0;
             if (dataBytes != null)
             {
-                b0 = dataBytes[0];
+                axis = dataBytes[0];
             }
             short errorCode = 0;
             if (CmdNr == 2)
             {
-                byte[] d = null;
+                byte[] answer = null;
                 switch (CmdClass)
                 {
                     case 24:
                         switch (cmdSubNr)
                         {
                             case 4:
-                                d = System.Text.Encoding.ASCII.GetBytes("STM32F103");
+                                answer = System.Text.Encoding.ASCII.GetBytes("STM32F103");
                                 break;
                             case 5:
-                                d = System.Text.Encoding.ASCII.GetBytes("01.000");
+                                answer = System.Text.Encoding.ASCII.GetBytes("01.000");
                                 break;
                             case 6:
-                                d = System.Text.Encoding.ASCII.GetBytes("11/07/2012");
+                                answer = System.Text.Encoding.ASCII.GetBytes("11/07/2012");
                                 break;
                             case 7:
-                                d = System.Text.Encoding.ASCII.GetBytes("01.004");
+                                answer = System.Text.Encoding.ASCII.GetBytes("01.004");
                                 break;
                             case 8:
-                                d = System.Text.Encoding.ASCII.GetBytes("10/02/2014");
+                                answer = System.Text.Encoding.ASCII.GetBytes("10/02/2014");
                                 break;
                             case 9:
-                                d = System.Text.Encoding.ASCII.GetBytes("META-HS");
+                                answer = System.Text.Encoding.ASCII.GetBytes("META-HS");
                                 break;
                             case 10:
-                                d = System.Text.Encoding.ASCII.GetBytes("MCF RC1");
+                                answer = System.Text.Encoding.ASCII.GetBytes("MCF RC1");
                                 break;
                             case 14:
-                                d = System.Text.Encoding.ASCII.GetBytes("MotorControl");
+                                answer = System.Text.Encoding.ASCII.GetBytes("MotorControl");
                                 break;
                             case 15:
-                                d = System.Text.Encoding.ASCII.GetBytes("12345678");
+                                answer = System.Text.Encoding.ASCII.GetBytes("12345678");
                                 break;
                         }
                         break;
                 }
-                if (d != null)
+                if (answer != null)
                 {
-                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, d);
+                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, answer);
                     return true;
                 }
             }
@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.Simulation
                     if ((cmdSubNr == 2)
                                 && (CmdClass == 25))
                     {
-                        m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, b0, dataBytes[1]);
+                        m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, axis, dataBytes[1]);
                         return true;
                     }
                 }
@@ -100,132 +100,132 @@ namespace ZENLELIO.MTB.Simulation
                                     && cmdSubNr == 4)
                                     && (CmdClass == 24))
                         {
-                            ushort reg = MTBTool.ConvertCan29UShort(dataBytes, 0);
-                            byte btSubReg = dataBytes[2];
-                            byte[] d = null;
-                            if (reg == 1)
+                            ushort descriptorId = MTBTool.ConvertCan29UShort(dataBytes, 0);
+                            byte descriptorIndex = dataBytes[2];
+                            byte[] answer = null;
+                            if (descriptorId == 1)
                             {
-                                switch (btSubReg)
+                                switch (descriptorIndex)
                                 {
                                     case 1:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("META-HS"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("META-HS"));
                                         break;
                                     case 2:
-                                        d = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
+                                        answer = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
                                         break;
                                     case 3:
-                                        d = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
+                                        answer = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
                                         break;
                                     case 4:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(224)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(224)));
                                         break;
                                     case 5:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                     case 6:
-                                        d = MTBTool.ConvertCan29Data(5, ((ushort)(0)));
+                                        answer = MTBTool.ConvertCan29Data(5, ((ushort)(0)));
                                         break;
                                     case 7:
-                                        d = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
+                                        answer = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
                                         break;
                                     case 8:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("E0_MetaSR_V01"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("E0_MetaSR_V01"));
                                         break;
                                     case 9:
-                                        d = MTBTool.ConvertCan29Data(7, ((uint)(20140425)));
+                                        answer = MTBTool.ConvertCan29Data(7, ((uint)(20140425)));
                                         break;
                                     case 16:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("12345678"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("12345678"));
                                         break;
                                     case 17:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("000000-0000-000"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("000000-0000-000"));
                                         break;
                                     case 18:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("STM32F103"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("STM32F103"));
                                         break;
                                     case 19:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                     case 20:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                         break;
                                     case 32:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                     case 33:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                         break;
                                     case 34:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                         break;
                                     case 35:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                     case 36:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                     case 37:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                     case 38:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                         break;
                                     case 39:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                     case 48:
-                                        d = MTBTool.ConvertCan29Data(7, ((uint)(256)));
+                                        answer = MTBTool.ConvertCan29Data(7, ((uint)(256)));
                                         break;
                                     case 49:
-                                        d = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
+                                        answer = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
                                         break;
                                     case 50:
-                                        d = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
+                                        answer = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
                                         break;
                                     case 51:
-                                        d = MTBTool.ConvertCan29Data(7, ((uint)(0)));
+                                        answer = MTBTool.ConvertCan29Data(7, ((uint)(0)));
                                         break;
                                     case 64:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("RTX51 Tiny"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("RTX51 Tiny"));
                                         break;
                                     case 65:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("V2.02-SFR_Koop"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("V2.02-SFR_Koop"));
                                         break;
                                     case 66:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
                                         break;
                                     case 67:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
                                         break;
                                     case 68:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
                                         break;
                                     case 69:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MCF RC1"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MCF RC1"));
                                         break;
                                     case 70:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.000"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.000"));
                                         break;
                                     case 71:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("11/07/2012"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("11/07/2012"));
                                         break;
                                     case 72:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MotorControl"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MotorControl"));
                                         break;
                                     case 73:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.004"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.004"));
                                         break;
                                     case 74:
-                                        d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("10/02/2014"));
+                                        answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("10/02/2014"));
                                         break;
                                     case 75:
-                                        d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                        answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                         break;
                                 }
                             }
-                            if (d != null)
+                            if (answer != null)
                             {
-                                m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, d);
+                                m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, answer);
                                 return true;
                             }
                         }}}}

@@ -32,7 +32,7 @@ namespace ZENLELIO.MTB.Simulation
     public virtual bool ProcessCommand(Int16 DestAddr, Int16 SourceAddr, Int16 CmdClass, Int16 CmdNr, Int16 cmdSubNr, Int16 procID, Byte[] dataBytes)
     {
       Byte id = 0; if (dataBytes != null) { id = dataBytes[0]; }
-      Int16 s = 0;
+      Int16 errorCode = 0;
 
       // List of Hardware Infos
       if (CmdNr == 0x02)
@@ -73,7 +73,7 @@ namespace ZENLELIO.MTB.Simulation
         }
         if (ret != null)
         {
-          m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, s, new Object[] { ret });
+          m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, errorCode, new Object[] { ret });
           return true;
         }
       }
@@ -82,7 +82,7 @@ namespace ZENLELIO.MTB.Simulation
       {
         if (cmdSubNr == 0x02 && CmdClass == 0x19)
         {
-          m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, s, new Object[] { id, dataBytes[1] });
+          m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, errorCode, new Object[] { id, dataBytes[1] });
           return true;
         }
       }
@@ -94,7 +94,7 @@ namespace ZENLELIO.MTB.Simulation
           // Set Param
           if (CmdClass == 0x19)
           {
-            Int16 sP = MTBTool.ConvertCan29Short(dataBytes, 1);
+            Int16 value = MTBTool.ConvertCan29Short(dataBytes, 1);
             if (id == 1)
             {
               m_TargetTempPeltier1 = MTBTool.ConvertCan29Short(dataBytes, 1);
@@ -105,57 +105,57 @@ namespace ZENLELIO.MTB.Simulation
             }
             else
             {
-              s = 9;
+              errorCode = 9;
             }
 
-            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, s, new Object[] { id, sP });
+            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Error, CmdNr, cmdSubNr, procID, errorCode, new Object[] { id, value });
             return true;
           }
           // Get Param
           else if (CmdClass == 0x18)
           {
-            Int16 receivedData = 0;
+            Int16 value = 0;
             switch (id)
             {
               case 0x01:
-                receivedData = m_TargetTempPeltier1; break;
+                value = m_TargetTempPeltier1; break;
               case 0x02:
-                receivedData = m_TargetTempPeltier2; break;
+                value = m_TargetTempPeltier2; break;
               case 0x03:
-                receivedData = 830; break;
+                value = 830; break;
               case 0x04:
-                receivedData = 830; break;
+                value = 830; break;
               case 0x05:
-                receivedData = 3300; break;
+                value = 3300; break;
               case 0x06:
-                receivedData = 3100; break;
+                value = 3100; break;
               case 0x07:
-                receivedData = 3200; break;
+                value = 3200; break;
               case 0x08:
-                receivedData = m_TargetTempPeltier1; break;
+                value = m_TargetTempPeltier1; break;
               case 0x09:
-                receivedData = m_TargetTempPeltier2; break;
+                value = m_TargetTempPeltier2; break;
               case 0x0A:
-                receivedData = 350; break;
+                value = 350; break;
               case 0x0B:
-                receivedData = 12000; break;
+                value = 12000; break;
               case 0x0C:
-                receivedData = 12000; break;
+                value = 12000; break;
               case 0x0E:
-                receivedData = 270; break;
+                value = 270; break;
               case 0x0F:
-                receivedData = 270; break;
+                value = 270; break;
               case 0x10:
-                receivedData = 2500; break;
+                value = 2500; break;
               case 0x11:
-                receivedData = 2600; break;
+                value = 2600; break;
               default:
-                s = 9;
+                errorCode = 9;
                 break;
             }
 
 
-            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, s, new object[] { id, receivedData });
+            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, errorCode, new object[] { id, value });
             return true;
           }
 
@@ -317,12 +317,12 @@ namespace ZENLELIO.MTB.Simulation
           // ReadObject Dictionary
           if (retData != null)
           {
-            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, s, new Object[] { dataBytes, retData });
+            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, errorCode, new Object[] { dataBytes, retData });
             return true;
           }
           else
           {
-            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, s, new Object[] { dataBytes, (Byte)0x00 });
+            m_CSBase.Can29Answer((Int16)MTBCan29InterruptType.Event, CmdNr, cmdSubNr, procID, errorCode, new Object[] { dataBytes, (Byte)0x00 });
             return true;
           }
         }

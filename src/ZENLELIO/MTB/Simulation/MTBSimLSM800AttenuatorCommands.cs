@@ -27,166 +27,166 @@ namespace ZENLELIO.MTB.Simulation
         public virtual bool ProcessCommand(short DestAddr, short SourceAddr, short CmdClass, short CmdNr, 
             short cmdSubNr, short procID, byte[] dataBytes)
         {
-            byte b0 = 0;
+            byte axis = 0;
             if (dataBytes != null)
             {
-                b0 = dataBytes[0];
+                axis = dataBytes[0];
             }
             short errorCode = 0;
             if (((CmdNr == 21)
                         && cmdSubNr == 4)
                         && (CmdClass == 24))
             {
-                ushort reg = MTBTool.ConvertCan29UShort(dataBytes, 0);
-                byte btSubReg = dataBytes[2];
-                byte[] d = null;
-                switch (reg)
+                ushort descriptorId = MTBTool.ConvertCan29UShort(dataBytes, 0);
+                byte descriptorIndex = dataBytes[2];
+                byte[] answer = null;
+                switch (descriptorId)
                 {
                     case 1:
-                        switch (btSubReg)
+                        switch (descriptorIndex)
                         {
                             case 1:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("LSM 800-Attenuator"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("LSM 800-Attenuator"));
                                 break;
                             case 2:
-                                d = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
+                                answer = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
                                 break;
                             case 3:
-                                d = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
+                                answer = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
                                 break;
                             case 4:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(220)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(220)));
                                 break;
                             case 5:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                             case 6:
-                                d = MTBTool.ConvertCan29Data(5, ((ushort)(0)));
+                                answer = MTBTool.ConvertCan29Data(5, ((ushort)(0)));
                                 break;
                             case 7:
-                                d = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
+                                answer = MTBTool.ConvertCan29Data(5, ((ushort)(1)));
                                 break;
                             case 8:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("DC_LSM 800-Att-Filter_V01"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("DC_LSM 800-Att-Filter_V01"));
                                 break;
                             case 9:
-                                d = MTBTool.ConvertCan29Data(7, ((uint)(20140425)));
+                                answer = MTBTool.ConvertCan29Data(7, ((uint)(20140425)));
                                 break;
                             case 16:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("12345678"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("12345678"));
                                 break;
                             case 17:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("000000-0000-000"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("000000-0000-000"));
                                 break;
                             case 18:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("STM32F103"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("STM32F103"));
                                 break;
                             case 19:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                             case 20:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                 break;
                             case 32:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                             case 33:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                 break;
                             case 34:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                 break;
                             case 35:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                             case 36:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                             case 37:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                             case 38:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(1)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(1)));
                                 break;
                             case 39:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                             case 48:
-                                d = MTBTool.ConvertCan29Data(7, ((uint)(256)));
+                                answer = MTBTool.ConvertCan29Data(7, ((uint)(256)));
                                 break;
                             case 49:
-                                d = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
+                                answer = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
                                 break;
                             case 50:
-                                d = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
+                                answer = MTBTool.ConvertCan29Data(7, ((uint)(2048)));
                                 break;
                             case 51:
-                                d = MTBTool.ConvertCan29Data(7, ((uint)(0)));
+                                answer = MTBTool.ConvertCan29Data(7, ((uint)(0)));
                                 break;
                             case 64:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("RTX51 Tiny"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("RTX51 Tiny"));
                                 break;
                             case 65:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("V2.02-SFR_Koop"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("V2.02-SFR_Koop"));
                                 break;
                             case 66:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
                                 break;
                             case 67:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
                                 break;
                             case 68:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes(""));
                                 break;
                             case 69:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MCF RC1"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MCF RC1"));
                                 break;
                             case 70:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.000"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.000"));
                                 break;
                             case 71:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("11/07/2012"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("11/07/2012"));
                                 break;
                             case 72:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MotorControl"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("MotorControl"));
                                 break;
                             case 73:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.004"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("01.004"));
                                 break;
                             case 74:
-                                d = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("10/02/2014"));
+                                answer = MTBTool.ConvertCan29Data(1, System.Text.Encoding.ASCII.GetBytes("10/02/2014"));
                                 break;
                             case 75:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(0)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(0)));
                                 break;
                         }
                         break;
                     case 272:
-                        switch (btSubReg)
+                        switch (descriptorIndex)
                         {
                             case 22:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(3)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(3)));
                                 break;
                             case 23:
-                                d = MTBTool.ConvertCan29Data(5, ((ushort)(16)));
+                                answer = MTBTool.ConvertCan29Data(5, ((ushort)(16)));
                                 break;
                         }
                         break;
                     case 288:
-                        switch (btSubReg)
+                        switch (descriptorIndex)
                         {
                             case 22:
-                                d = MTBTool.ConvertCan29Data(3, ((byte)(3)));
+                                answer = MTBTool.ConvertCan29Data(3, ((byte)(3)));
                                 break;
                             case 23:
-                                d = MTBTool.ConvertCan29Data(5, ((ushort)(16)));
+                                answer = MTBTool.ConvertCan29Data(5, ((ushort)(16)));
                                 break;
                         }
                         break;
                 }
-                if (d != null)
+                if (answer != null)
                 {
-                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, d);
+                    m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, answer);
                     return true;
                 }
                 else
@@ -205,9 +205,9 @@ namespace ZENLELIO.MTB.Simulation
                                     switch (CmdClass)
                                     {
                                         case 25:
-                                            short n = 1;
+                                            short switchedOn = 1;
                                             m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID,
-                                               errorCode, b0, n);
+                                               errorCode, axis, switchedOn);
                                             return true;
                                         case 27:
                                             return true;
@@ -217,9 +217,9 @@ namespace ZENLELIO.MTB.Simulation
                                     switch (CmdClass)
                                     {
                                         case 24:
-                                            ushort e = 2853;
+                                            ushort baud = 2853;
                                             m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
-                                                errorCode, b0, e);
+                                                errorCode, axis, baud);
                                             return true;
                                     }
                                     break;
@@ -229,14 +229,14 @@ namespace ZENLELIO.MTB.Simulation
                                         case 25:
                                             shutterPos = MTBTool.ConvertCan29Short(dataBytes, 1);
                                             m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID,
-                                                errorCode, b0, shutterPos);
+                                                errorCode, axis, shutterPos);
                                             return true;
                                         case 27:
                                             shutterPos = MTBTool.ConvertCan29Short(dataBytes, 1);
                                             return true;
                                         case 24:
                                             m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
-                                                errorCode, b0, shutterPos);
+                                                errorCode, axis, shutterPos);
                                             return true;
                                     }
                                     break;
@@ -252,11 +252,11 @@ namespace ZENLELIO.MTB.Simulation
                                     {
                                         case 25:
                                             m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, 
-                                                errorCode, b0, new byte[4]);
+                                                errorCode, axis, new byte[4]);
                                             return true;
                                         case 24:
                                             m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
-                                                 errorCode, b0, new byte[4]);
+                                                 errorCode, axis, new byte[4]);
                                             return true;
                                         case 27:
                                             return true;
@@ -268,24 +268,24 @@ namespace ZENLELIO.MTB.Simulation
                                             && (cmdSubNr == 32)
                                             && (CmdClass == 24))
                                 {
-                                    short msg = 0;
-                                    switch (b0)
+                                    short status = 0;
+                                    switch (axis)
                                     {
                                         case 1:
-                                            msg = 24000;
+                                            status = 24000;
                                             break;
                                         case 2:
-                                            msg = 3300;
+                                            status = 3300;
                                             break;
                                         case 3:
-                                            msg = 5000;
+                                            status = 5000;
                                             break;
                                         case 128:
-                                            msg = 3700;
+                                            status = 3700;
                                             break;
                                     }
                                     m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID,
-                                        errorCode, b0, msg);
+                                        errorCode, axis, status);
                                     return true;
                                 }}
                             }

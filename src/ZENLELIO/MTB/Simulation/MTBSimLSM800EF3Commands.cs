@@ -250,22 +250,22 @@ namespace ZENLELIO.MTB.Simulation
                     case (short)MTBCAN29.OBJ_ON_RECORD_POS:
                         if (CmdClass == (short)MTBCAN29.CMD_SETGET)
                         {
-                            Int16 D7Pos = MTBTool.ConvertCan29Short(dataBytes, 1);
+                            Int16 D9Pos = MTBTool.ConvertCan29Short(dataBytes, 1);
                             if (Axis == 2)
-                                PosServoWheelD9[1] = D7Pos;
+                                PosServoWheelD9[1] = D9Pos;
                             else
                                 Err = (short)MTBCAN29.ERR_CODE_INVALID_VALUE;
-                            m_CSBase.Can29Answer(AnswerSet, CmdNr, cmdSubNr, procID, Err, Axis, D7Pos);
+                            m_CSBase.Can29Answer(AnswerSet, CmdNr, cmdSubNr, procID, Err, Axis, D9Pos);
                             return true;
                         }
                         else if (CmdClass == (short)MTBCAN29.CMD_ACK)
                         {
-                            Int16 D7Pos = 0;
+                            Int16 D9Pos = 0;
                             if (Axis == 2)
-                                D7Pos = PosServoWheelD9[1];
+                                D9Pos = PosServoWheelD9[1];
                             else
                                 Err = (short)MTBCAN29.ERR_CODE_INVALID_VALUE;
-                            m_CSBase.Can29Answer(AnswerGet, CmdNr, cmdSubNr, procID, Err, Axis, D7Pos);
+                            m_CSBase.Can29Answer(AnswerGet, CmdNr, cmdSubNr, procID, Err, Axis, D9Pos);
                             return true;
                         }
                         break;
@@ -273,12 +273,12 @@ namespace ZENLELIO.MTB.Simulation
                         if (CmdClass == (short)MTBCAN29.CMD_SETGET)
                         {
                             //others are not allowed to set a axis
-                            Int16 D7Pos = 0;
+                            Int16 D9Pos = 0;
                             if (Axis == 2)
-                                D7Pos = PosServoWheelD9[1];
+                                D9Pos = PosServoWheelD9[1];
                             else
                                 Err = (short)MTBCAN29.ERR_CODE_INVALID_VALUE;
-                            m_CSBase.Can29Answer(AnswerSet, CmdNr, cmdSubNr, procID, Err, Axis, D7Pos);
+                            m_CSBase.Can29Answer(AnswerSet, CmdNr, cmdSubNr, procID, Err, Axis, D9Pos);
                             return true;
                         }
                         else if (CmdClass == (short)MTBCAN29.CMD_ERR)

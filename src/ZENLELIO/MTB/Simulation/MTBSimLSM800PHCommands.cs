@@ -29,252 +29,252 @@ namespace ZENLELIO.MTB.Simulation
 
 		public virtual bool ProcessCommand(short DestAddr, short SourceAddr, short CmdClass, short CmdNr, short cmdSubNr, short procID, byte[] dataBytes)
 		{
-			byte cmdServete = 0;
+			byte axis = 0;
 			if (dataBytes != null)
 			{
-				cmdServete = dataBytes[0];
+				axis = dataBytes[0];
 			}
 
-			short daState = 0;
+			short errorCode = 0;
 
 			if (CmdNr == 21)
 			{
 				if (((cmdSubNr == 4)) && ((CmdClass == 24)))
 				{
-					var ui16AdrVer = MTBTool.ConvertCan29UShort(dataBytes, 0);
-					var crHW = dataBytes[2];
+					var descriptorId = MTBTool.ConvertCan29UShort(dataBytes, 0);
+					var descriptorIndex = dataBytes[2];
 					byte[] bAnswer = null;
-					if (ui16AdrVer == 1)
+					if (descriptorId == 1)
 					{
-						if (crHW == 1)
+						if (descriptorIndex == 1)
 						{
 							bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("LSM 800-Pinhole"));
 						}
 						else
 						{
-							if (crHW == 2)
+							if (descriptorIndex == 2)
 							{
 								bAnswer = MTBTool.ConvertCan29Data((byte)5, (ushort)1);
 							}
 							else
 							{
-								if (crHW == 3)
+								if (descriptorIndex == 3)
 								{
 									bAnswer = MTBTool.ConvertCan29Data((byte)5, (ushort)1);
 								}
 								else
 								{
-									if (crHW == 4)
+									if (descriptorIndex == 4)
 									{
 										bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)214);
 									}
 									else
 									{
-										if (crHW == 5)
+										if (descriptorIndex == 5)
 										{
 											bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
 										}
 										else
 										{
-											if (crHW == 6)
+											if (descriptorIndex == 6)
 											{
 												bAnswer = MTBTool.ConvertCan29Data((byte)5, (ushort)0);
 											}
 											else
 											{
-												if (crHW == 7)
+												if (descriptorIndex == 7)
 												//port selectable
 												{
 													bAnswer = MTBTool.ConvertCan29Data((byte)5, (ushort)1);
 												}
 												else
 												{
-													if (crHW == 8)
+													if (descriptorIndex == 8)
 													{
 														bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("D6_LSM 800-Pinhole-X_Y_V01"));
 													}
 													else
 													{
-														if (crHW == 9)
+														if (descriptorIndex == 9)
 														{
 															bAnswer = MTBTool.ConvertCan29Data((byte)7, (uint)20140425L);
 														}
 														else
 														{
-															if (crHW == 16)
+															if (descriptorIndex == 16)
 															//SSN
 															{
 																bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("12345678"));
 															}
 															else
 															{
-																if (crHW == 17)
+																if (descriptorIndex == 17)
 																//Artikelnr
 																{
 																	bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("000000-0000-000"));
 																}
 																else
 																{
-																	if (crHW == 18)
+																	if (descriptorIndex == 18)
 																	{
 																		bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("STM32F103"));
 																	}
 																	else
 																	{
-																		if (crHW == 19)
+																		if (descriptorIndex == 19)
 																		//awaitSafeFlashStartup
 																		{
 																			bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
 																		}
 																		else
 																		{
-																			if (crHW == 20)
+																			if (descriptorIndex == 20)
 																			//flash stayInBootloader
 																			{
 																				bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)1);
 																			}
 																			else
 																			{
-																				if (crHW == 32)
+																				if (descriptorIndex == 32)
 																				{
 																					bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
 																				}
 																				else
 																				{
-																					if (crHW == 33)
+																					if (descriptorIndex == 33)
 																					{
 																						bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)1);
 																					}
 																					else
 																					{
-																						if (crHW == 34)
+																						if (descriptorIndex == 34)
 																						{
 																							bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)1);
 																						}
 																						else
 																						{
-																							if (crHW == 35)
+																							if (descriptorIndex == 35)
 																							{
 																								bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
 																							}
 																							else
 																							{
-																								if (crHW == 36)
+																								if (descriptorIndex == 36)
 																								{
 																									bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
 																								}
 																								else
 																								{
-																									if (crHW == 37)
+																									if (descriptorIndex == 37)
 																									{
 																										bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
 																									}
 																									else
 																									{
-																										if (crHW == 38)
+																										if (descriptorIndex == 38)
 																										{
 																											bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)1);
 																										}
 																										else
 																										{
-																											if (crHW == 39)
+																											if (descriptorIndex == 39)
 																											{
 																												bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
 																											}
 																											else
 																											{
-																												if (crHW == 48)
+																												if (descriptorIndex == 48)
 																												{
 																													bAnswer = MTBTool.ConvertCan29Data((byte)7, (uint)256);
 																												}
 																												else
 																												{
-																													if (crHW == 49)
+																													if (descriptorIndex == 49)
 																													{
 																														bAnswer = MTBTool.ConvertCan29Data((byte)7, (uint)2048);
 																													}
 																													else
 																													{
-																														if (crHW == 50)
+																														if (descriptorIndex == 50)
 																														{
 																															bAnswer = MTBTool.ConvertCan29Data((byte)7, (uint)2048);
 																														}
 																														else
 																														{
-																															if (crHW == 51)
+																															if (descriptorIndex == 51)
 																															{
 																																bAnswer = MTBTool.ConvertCan29Data((byte)7, (uint)0);
 																															}
 																															else
 																															{
-																																if (crHW == 64)
+																																if (descriptorIndex == 64)
 																																{
 																																	bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("RTX51 Tiny"));
 																																}
 																																else
 																																{
-																																	if (crHW == 65)
+																																	if (descriptorIndex == 65)
 																																	{
 																																		bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("V2.02-SFR_Koop"));
 																																	}
 																																	else
 																																	{
-																																		if (crHW == 66)
+																																		if (descriptorIndex == 66)
 																																		//BSP-Version
 																																		{
 																																			bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes(""));
 																																		}
 																																		else
 																																		{
-																																			if (crHW == 67)
+																																			if (descriptorIndex == 67)
 																																			{
 																																				bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes(""));
 																																			}
 																																			else
 																																			{
-																																				if (crHW == 68)
+																																				if (descriptorIndex == 68)
 																																				{
 																																					bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes(""));
 																																				}
 																																				else
 																																				{
-																																					if (crHW == 69)
+																																					if (descriptorIndex == 69)
 																																					{
 																																						bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("MCF RC1"));
 																																					}
 																																					else
 																																					{
-																																						if (crHW == 70)
+																																						if (descriptorIndex == 70)
 																																						{
 																																							bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("01.000"));
 																																						}
 																																						else
 																																						{
-																																							if (crHW == 71)
+																																							if (descriptorIndex == 71)
 																																							{
 																																								bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("11/07/2012"));
 																																							}
 																																							else
 																																							{
-																																								if (crHW == 72)
+																																								if (descriptorIndex == 72)
 																																								{
 																																									bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("MotorControl"));
 																																								}
 																																								else
 																																								{
-																																									if (crHW == 73)
+																																									if (descriptorIndex == 73)
 																																									{
 																																										bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("01.004"));
 																																									}
 																																									else
 																																									{
-																																										if (crHW == 74)
+																																										if (descriptorIndex == 74)
 																																										{
 																																											bAnswer = MTBTool.ConvertCan29Data((byte)1, Encoding.ASCII.GetBytes("10/02/2014"));
 																																										}
 																																										else
 																																										{
-																																											if (crHW == 75)
+																																											if (descriptorIndex == 75)
 																																											//main cores in debug mode
 																																											{
 																																												bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)0);
@@ -317,32 +317,32 @@ namespace ZENLELIO.MTB.Simulation
 							}
 						}
 					}
-					else if (ui16AdrVer == 272)
+					else if (descriptorId == 272)
 					{
 						//PH-Mode
-						if (crHW == 22)
+						if (descriptorIndex == 22)
 						// configured='true' 
 						{
 							bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)3);
 						}
 						else
 						{
-							if (crHW == 23)
+							if (descriptorIndex == 23)
 							// REV-Index 16 
 							{
 								bAnswer = MTBTool.ConvertCan29Data((byte)5, (ushort)16);
 							}
 						}
 					}
-					else if (ui16AdrVer == 288)
+					else if (descriptorId == 288)
 					{
 						//Grob-Mode
-						if (crHW == 22)
+						if (descriptorIndex == 22)
 						// configured='true' 
 						{
 							bAnswer = MTBTool.ConvertCan29Data((byte)3, (byte)3);
 						}
-						else if (crHW == 23)
+						else if (descriptorIndex == 23)
 						{
 							bAnswer = MTBTool.ConvertCan29Data((byte)5, (ushort)16);
 						}
@@ -350,12 +350,12 @@ namespace ZENLELIO.MTB.Simulation
 
 					if (bAnswer != null)
 					{
-						m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, dataBytes, bAnswer);
+						m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, bAnswer);
 						return true;
 					}
 					else
 					{
-						m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, dataBytes, (byte)0);
+						m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, dataBytes, (byte)0);
 						return true;
 					}
 				}
@@ -365,20 +365,20 @@ namespace ZENLELIO.MTB.Simulation
 			{
 				if (((cmdSubNr == 2)) && ((CmdClass == 24)))
 				{
-					var i16Ans = (short)0;
-					if (cmdServete == 1)
+					var status = (short)0;
+					if (axis == 1)
 					{
-						i16Ans = 5000; //dLSM800XYLowPowerTimeout from PosiControl_Settings
+						status = 5000; //dLSM800XYLowPowerTimeout from PosiControl_Settings
 					}
-					else if (cmdServete == 2)
+					else if (axis == 2)
 					{
-						i16Ans = 24000; //dLSM800XYHighPowerTimeout from PosiControl_Settings
+						status = 24000; //dLSM800XYHighPowerTimeout from PosiControl_Settings
 					}
-					else if (cmdServete == 128)
+					else if (axis == 128)
 					{
-						i16Ans = 37;
+						status = 37;
 					}
-					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, daState, cmdServete, i16Ans);
+					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, axis, status);
 					return true;
 				}
 			}
