@@ -8,12 +8,12 @@ namespace ZENLELIO.MTB.Simulation
     public class MTBSimLMKoppelModulCommands : IMTBSimCan29Component
     {
         private MTBSimBaseCan29 m_CSBase;
-        public static readonly StatusBits SafetyMask_Goettingen_with_Inkubator = ((((StatusBits.DoorSwitch | StatusBits.Goettingen) | StatusBits.Inkubator) | StatusBits.NormalModeCPLD));
-        public static readonly StatusBits SafetyMask_Goettingen_without_Inkubator = (((StatusBits.DoorSwitch | StatusBits.Goettingen) | StatusBits.NormalModeCPLD));
-        public static readonly StatusBits SafetyMask_Jena = ((((StatusBits.NSAFETY_IN | StatusBits.PSAFETY_IN) | StatusBits.DoorSwitch) | StatusBits.NormalModeCPLD));
-        public static readonly StatusBits SafetyMask_Jena_Goettingen_with_Inkubator = ((((((StatusBits.NSAFETY_IN | StatusBits.PSAFETY_IN) | StatusBits.DoorSwitch) | StatusBits.Goettingen) | StatusBits.Inkubator) | StatusBits.NormalModeCPLD));
-        public static readonly StatusBits SafetyMask_Jena_Goettingen_without_Inkubator = (((((StatusBits.NSAFETY_IN | StatusBits.PSAFETY_IN) | StatusBits.DoorSwitch) | StatusBits.Goettingen) | StatusBits.NormalModeCPLD));
-        public static readonly StatusBits SafetyValue_All = ((((StatusBits.PSAFETY_IN | StatusBits.DoorSwitch) | StatusBits.Goettingen) | StatusBits.Inkubator) | StatusBits.NormalModeCPLD);
+        public static readonly StatusBits SafetyMask_Goettingen_with_Inkubator = StatusBits.DoorSwitch | StatusBits.Goettingen | StatusBits.Inkubator | StatusBits.NormalModeCPLD;
+        public static readonly StatusBits SafetyMask_Goettingen_without_Inkubator = StatusBits.DoorSwitch | StatusBits.Goettingen | StatusBits.NormalModeCPLD;
+        public static readonly StatusBits SafetyMask_Jena = StatusBits.NSAFETY_IN | StatusBits.PSAFETY_IN | StatusBits.DoorSwitch | StatusBits.NormalModeCPLD;
+        public static readonly StatusBits SafetyMask_Jena_Goettingen_with_Inkubator = StatusBits.NSAFETY_IN | StatusBits.PSAFETY_IN | StatusBits.DoorSwitch | StatusBits.Goettingen | StatusBits.Inkubator | StatusBits.NormalModeCPLD;
+        public static readonly StatusBits SafetyMask_Jena_Goettingen_without_Inkubator = StatusBits.NSAFETY_IN | StatusBits.PSAFETY_IN | StatusBits.DoorSwitch | StatusBits.Goettingen | StatusBits.NormalModeCPLD;
+        public static readonly StatusBits SafetyValue_All = StatusBits.PSAFETY_IN | StatusBits.DoorSwitch | StatusBits.Goettingen | StatusBits.Inkubator | StatusBits.NormalModeCPLD;
         private byte m_MonitoringCANAdr;
         private byte m_MonitoringMode;
         private byte m_MonitoringProcId;
@@ -73,21 +73,21 @@ namespace ZENLELIO.MTB.Simulation
         private void m_MonitoringTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             this.BuildStatus();
-            bool flag = false;
+            bool send = false;
             if (this.m_MonitoringMode == 1)
             {
-                flag = true;
+                send = true;
             }
             else if ((this.m_MonitoringMode == 2) && (this.m_Status != this.m_LastMonitoredStatus))
             {
-                flag = true;
+                send = true;
             }
-            if (flag)
+            if (send)
             {
                 if (this.m_isDirac2)
                 {
-                    byte num = 1;
-                    this.m_CSBase.Can29Send(this.m_MonitoringCANAdr, 7, 0x54, 0x1f, this.m_MonitoringProcId, 0, new object[] { num, (uint) this.m_Status });
+                    byte component = 1;
+                    this.m_CSBase.Can29Send(this.m_MonitoringCANAdr, 7, 0x54, 0x1f, this.m_MonitoringProcId, 0, new object[] { component, (uint) this.m_Status });
                 }
                 else
                 {
@@ -101,15 +101,15 @@ namespace ZENLELIO.MTB.Simulation
         {
             int busNumber = this.m_CSBase.SimPort.BusNumber;
             this.m_isDirac2 = (busNumber & 0xff0) == 0x900;
-            uint num2 = (this.m_SafetyConfiguration >> 0x18) & 15;
-            uint num3 = (this.m_SafetyConfiguration >> 0x1c) & 15;
-            if (num2 != num3)
+            uint safetyMode = (this.m_SafetyConfiguration >> 0x18) & 15;
+            uint safetyModeCheck = (this.m_SafetyConfiguration >> 0x1c) & 15;
+            if (safetyMode != safetyModeCheck)
             {
                 this.m_SafetyMask = 0;
             }
             else
             {
-                switch (num2)
+                switch (safetyMode)
                 {
                     case 1:
                         this.m_SafetyMask = SafetyMask_Goettingen_without_Inkubator;
@@ -144,7 +144,7 @@ namespace ZENLELIO.MTB.Simulation
 
         public virtual bool ProcessCommand(short DestAddr, short SourceAddr, short CmdClass, short CmdNr, short cmdSubNr, short procID, byte[] dataBytes)
         {
-            byte num = dataBytes[0];
+            byte component = dataBytes[0];
             short errorCode = 0;
             if (CmdNr == 0x52)
             {
@@ -152,11 +152,11 @@ namespace ZENLELIO.MTB.Simulation
                 {
                     if (CmdClass == 0x18)
                     {
-                        ushort num2 = 0;
-                        switch (num)
+                        ushort value = 0;
+                        switch (component)
                         {
                             case 8:
-                                num2 = 0x23;
+                                value = 0x23;
                                 break;
 
                             case 0x11:
@@ -165,14 +165,14 @@ namespace ZENLELIO.MTB.Simulation
                             case 20:
                             case 0x15:
                             case 0x16:
-                                num2 = 1;
+                                value = 1;
                                 break;
 
                             default:
                                 errorCode = 9;
                                 break;
                         }
-                        this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, num2 });
+                        this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, value });
                         return true;
                     }
                 }
@@ -180,84 +180,84 @@ namespace ZENLELIO.MTB.Simulation
                 {
                     if (CmdClass == 0x18)
                     {
-                        bool flag = false;
-                        switch (num)
+                        bool isOn = false;
+                        switch (component)
                         {
                             case 8:
                                 this.BuildStatus();
-                                flag = (this.m_Status & StatusBits.MSI_A) != 0;
+                                isOn = (this.m_Status & StatusBits.MSI_A) != 0;
                                 break;
 
                             case 0x11:
-                                flag = (this.m_Status & StatusBits.Shutter1) != 0;
+                                isOn = (this.m_Status & StatusBits.Shutter1) != 0;
                                 break;
 
                             case 0x12:
-                                flag = (this.m_Status & StatusBits.Shutter2) != 0;
+                                isOn = (this.m_Status & StatusBits.Shutter2) != 0;
                                 break;
 
                             case 0x13:
-                                flag = (this.m_Status & StatusBits.Shutter3) != 0;
+                                isOn = (this.m_Status & StatusBits.Shutter3) != 0;
                                 break;
 
                             case 20:
-                                flag = (this.m_Status & StatusBits.Shutter4) != 0;
+                                isOn = (this.m_Status & StatusBits.Shutter4) != 0;
                                 break;
 
                             case 0x15:
-                                flag = (this.m_Status & StatusBits.Shutter5) != 0;
+                                isOn = (this.m_Status & StatusBits.Shutter5) != 0;
                                 break;
 
                             case 0x16:
-                                flag = (this.m_Status & StatusBits.Shutter6) != 0;
+                                isOn = (this.m_Status & StatusBits.Shutter6) != 0;
                                 break;
 
                             default:
                                 errorCode = 9;
                                 break;
                         }
-                        this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, flag ? ((byte) 2) : ((byte) 1) });
+                        this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, isOn ? ((byte) 2) : ((byte) 1) });
                         return true;
                     }
                     if (CmdClass == 0x19)
                     {
-                        bool flag2 = dataBytes[1] == 2;
-                        switch (num)
+                        bool switchOn = dataBytes[1] == 2;
+                        switch (component)
                         {
                             case 8:
-                                this.m_Status = flag2 ? (this.m_Status |= StatusBits.MSI_ENABLE) : (this.m_Status &= ~StatusBits.MSI_ENABLE);
+                                this.m_Status = switchOn ? (this.m_Status |= StatusBits.MSI_ENABLE) : (this.m_Status &= ~StatusBits.MSI_ENABLE);
                                 this.BuildStatus();
                                 break;
 
                             case 0x11:
-                                this.m_Status = flag2 ? (this.m_Status |= StatusBits.Shutter1) : (this.m_Status &= ~StatusBits.Shutter1);
+                                this.m_Status = switchOn ? (this.m_Status |= StatusBits.Shutter1) : (this.m_Status &= ~StatusBits.Shutter1);
                                 break;
 
                             case 0x12:
-                                this.m_Status = flag2 ? (this.m_Status |= StatusBits.Shutter2) : (this.m_Status &= ~StatusBits.Shutter2);
+                                this.m_Status = switchOn ? (this.m_Status |= StatusBits.Shutter2) : (this.m_Status &= ~StatusBits.Shutter2);
                                 break;
 
                             case 0x13:
-                                this.m_Status = flag2 ? (this.m_Status |= StatusBits.Shutter3) : (this.m_Status &= ~StatusBits.Shutter3);
+                                this.m_Status = switchOn ? (this.m_Status |= StatusBits.Shutter3) : (this.m_Status &= ~StatusBits.Shutter3);
                                 break;
 
                             case 20:
-                                this.m_Status = flag2 ? (this.m_Status |= StatusBits.Shutter4) : (this.m_Status &= ~StatusBits.Shutter4);
+                                this.m_Status = switchOn ? (this.m_Status |= StatusBits.Shutter4) : (this.m_Status &= ~StatusBits.Shutter4);
                                 break;
 
                             case 0x15:
-                                this.m_Status = flag2 ? (this.m_Status |= StatusBits.Shutter5) : (this.m_Status &= ~StatusBits.Shutter5);
+                                this.m_Status = switchOn ? (this.m_Status |= StatusBits.Shutter5) : (this.m_Status &= ~StatusBits.Shutter5);
                                 break;
 
                             case 0x16:
-                                this.m_Status = flag2 ? (this.m_Status |= StatusBits.Shutter6) : (this.m_Status &= ~StatusBits.Shutter6);
+                                this.m_Status = switchOn ? (this.m_Status |= StatusBits.Shutter6) : (this.m_Status &= ~StatusBits.Shutter6);
                                 break;
 
                             default:
                                 errorCode = 9;
                                 break;
                         }
-                        this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, flag2 ? ((byte) 2) : ((byte) 1) });
+                        this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, switchOn ? ((byte) 2) : ((byte) 1) });
                         return true;
                     }
                 }
@@ -269,22 +269,22 @@ namespace ZENLELIO.MTB.Simulation
                     case 2:
                         if (CmdClass == 0x18)
                         {
-                            uint num3 = 0;
-                            switch (num)
+                            uint value = 0;
+                            switch (component)
                             {
                                 case 1:
                                     this.BuildStatus();
-                                    num3 = (uint) this.m_Status;
+                                    value = (uint) this.m_Status;
                                     break;
 
                                 case 0x10:
-                                    num3 = this.m_SafetyConfiguration;
+                                    value = this.m_SafetyConfiguration;
                                     break;
 
                                 case 0x90:
                                     if (this.m_isDirac2)
                                     {
-                                        num3 = 4;
+                                        value = 4;
                                     }
                                     else
                                     {
@@ -296,7 +296,7 @@ namespace ZENLELIO.MTB.Simulation
                                     errorCode = 9;
                                     break;
                             }
-                            this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, num3 });
+                            this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, value });
                             return true;
                         }
                         break;
@@ -306,28 +306,28 @@ namespace ZENLELIO.MTB.Simulation
                         {
                             if (CmdClass == 0x18)
                             {
-                                if (num != 1)
+                                if (component != 1)
                                 {
                                     errorCode = 9;
                                     if (CmdClass == 0x19)
                                     {
-                                        this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { num });
+                                        this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { component });
                                     }
                                 }
                                 else
                                 {
-                                    this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, this.m_MonitoringMode, this.m_MonitoringTime, this.m_MonitoringCANAdr, this.m_MonitoringProcId });
+                                    this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, this.m_MonitoringMode, this.m_MonitoringTime, this.m_MonitoringCANAdr, this.m_MonitoringProcId });
                                 }
                                 return true;
                             }
                             break;
                         }
-                        if (num != 1)
+                        if (component != 1)
                         {
                             errorCode = 9;
                             if (CmdClass == 0x19)
                             {
-                                this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { num });
+                                this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { component });
                             }
                         }
                         else
@@ -354,7 +354,7 @@ namespace ZENLELIO.MTB.Simulation
                             }
                             if (CmdClass == 0x19)
                             {
-                                this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, this.m_MonitoringMode, this.m_MonitoringTime, this.m_MonitoringCANAdr, this.m_MonitoringProcId });
+                                this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, this.m_MonitoringMode, this.m_MonitoringTime, this.m_MonitoringCANAdr, this.m_MonitoringProcId });
                             }
                         }
                         return true;
@@ -364,8 +364,8 @@ namespace ZENLELIO.MTB.Simulation
             {
                 if ((cmdSubNr == 2) && (CmdClass == 0x18))
                 {
-                    ushort num4 = 0x3ff;
-                    this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, num4 });
+                    ushort value = 0x3ff;
+                    this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, value });
                     return true;
                 }
                 if (cmdSubNr == 4)
@@ -373,12 +373,12 @@ namespace ZENLELIO.MTB.Simulation
                     if (CmdClass == 0x19)
                     {
                         this.m_transimpedanz = dataBytes[1];
-                        this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, this.m_transimpedanz });
+                        this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, this.m_transimpedanz });
                         return true;
                     }
                     if (CmdClass == 0x18)
                     {
-                        this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { num, this.m_transimpedanz });
+                        this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { component, this.m_transimpedanz });
                         return true;
                     }
                 }
