@@ -40,7 +40,7 @@ namespace ZENLELIO.MTB.Simulation
 			if (CmdNr == 2)
 			{
 				byte[] sAnswer = null;
-				if (((CmdClass == 24)) && ((cmdSubNr >= 4)) && ((cmdSubNr <= 15)))
+				if (CmdClass == 24 && cmdSubNr >= 4 && cmdSubNr <= 15)
 				{
 					if (cmdSubNr == 4)
 					{
@@ -97,7 +97,7 @@ namespace ZENLELIO.MTB.Simulation
 
 			if (CmdNr == 86)
 			{
-				if (((cmdSubNr == 32)) && ((CmdClass == 24)))
+				if (cmdSubNr == 32 && CmdClass == 24)
 				{
 					var status = (short)0;
 					if (axis == 1)
@@ -164,7 +164,7 @@ namespace ZENLELIO.MTB.Simulation
 
 			if (CmdNr == 16)
 			{
-				if (((cmdSubNr == 240)) && ((CmdClass == 24)))
+				if (cmdSubNr == 240 && CmdClass == 24)
 				{
 					var ui16ADC = MTBTool.ConvertCan29UShort(dataBytes, 0);
 					m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, ui16ADC, (ushort)0);
@@ -172,7 +172,7 @@ namespace ZENLELIO.MTB.Simulation
 				}
 			}
 
-			if (((CmdNr == 21)) && ((cmdSubNr == 4)) && ((CmdClass == 24)))
+			if (CmdNr == 21 && cmdSubNr == 4 && CmdClass == 24)
 			{
 				var descriptorId = MTBTool.ConvertCan29UShort(dataBytes, 0);
 				var descriptorIndex = dataBytes[2];

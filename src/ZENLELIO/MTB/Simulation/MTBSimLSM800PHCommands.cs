@@ -39,7 +39,7 @@ namespace ZENLELIO.MTB.Simulation
 
 			if (CmdNr == 21)
 			{
-				if (((cmdSubNr == 4)) && ((CmdClass == 24)))
+				if (cmdSubNr == 4 && CmdClass == 24)
 				{
 					var descriptorId = MTBTool.ConvertCan29UShort(dataBytes, 0);
 					var descriptorIndex = dataBytes[2];
@@ -363,7 +363,7 @@ namespace ZENLELIO.MTB.Simulation
 
 			if (CmdNr == 86)
 			{
-				if (((cmdSubNr == 2)) && ((CmdClass == 24)))
+				if (cmdSubNr == 2 && CmdClass == 24)
 				{
 					var status = (short)0;
 					if (axis == 1)
