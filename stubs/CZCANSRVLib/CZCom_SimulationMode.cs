@@ -8,7 +8,7 @@ namespace CZCANSRVLib
     {
         /// <summary>CAN29 messages are echoed to the simulated module.</summary>
         CZCom_SimMode_CAN2Echo = 1,
-        /// <summary>Simulation mode (older name).</summary>
+        /// <summary>Simulation mode, as laser module 800 sets it.</summary>
         CZCOM_MODE_SIM = 2,
         /// <summary>Everything on the port is simulated.</summary>
         maFullSimulation = 3
