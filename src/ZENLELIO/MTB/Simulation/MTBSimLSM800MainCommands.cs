@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.Simulation
 			{
 				if (cmdSubNr == 32 && CmdClass == 24)
 				{
-					var status = (short)0;
+					short status = 0;
 					if (axis == 1)
 					{
 						status = 1500;

@@ -365,7 +365,7 @@ namespace ZENLELIO.MTB.Simulation
 			{
 				if (cmdSubNr == 2 && CmdClass == 24)
 				{
-					var status = (short)0;
+					short status = 0;
 					if (axis == 1)
 					{
 						status = 5000; //dLSM800XYLowPowerTimeout from PosiControl_Settings
