@@ -139,9 +139,9 @@ namespace ZENLELIO.MTB.Simulation
                         }
                         else if (CmdClass == 25)
                         {
-                            this.monitorState = dataBytes;
+                            this.monitorState = dataBytes.Skip(1).ToArray();
 
-                            this.simDevice.Can29Answer(9, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, dataBytes });
+                            this.simDevice.Can29Answer(9, CmdNr, cmdSubNr, procID, 0, new object[] { deviceId, this.monitorState });
 
                             return true;
 

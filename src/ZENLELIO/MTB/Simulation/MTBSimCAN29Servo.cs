@@ -1,3 +1,4 @@
+using System.Linq;
 using ZENLELIO.MTB.MicControl;
 
 namespace ZENLELIO.MTB.Simulation
@@ -91,8 +92,8 @@ namespace ZENLELIO.MTB.Simulation
                     }
                     if (CmdClass == 25)
                     {
-                        m_MonitorState = dataBytes;
-                        m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, 0, id, dataBytes);
+                        m_MonitorState = dataBytes.Skip(1).ToArray();
+                        m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, 0, id, m_MonitorState);
                         return true;
                     }
                     break;

@@ -1,6 +1,7 @@
 namespace ZENLELIO.MTB.Simulation
 {
     using System;
+    using System.Runtime.CompilerServices;
     using System.Timers;
     using System.Xml;
     using ZENLELIO.MTB.MicControl;
@@ -70,6 +71,7 @@ namespace ZENLELIO.MTB.Simulation
         {
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void m_MonitoringTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             this.BuildStatus();
@@ -142,6 +144,7 @@ namespace ZENLELIO.MTB.Simulation
         {
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public virtual bool ProcessCommand(short DestAddr, short SourceAddr, short CmdClass, short CmdNr, short cmdSubNr, short procID, byte[] dataBytes)
         {
             byte component = dataBytes[0];
@@ -309,9 +312,9 @@ namespace ZENLELIO.MTB.Simulation
                                 if (component != 1)
                                 {
                                     errorCode = 9;
-                                    if (CmdClass == 0x19)
+                                    if (CmdClass == 0x18)
                                     {
-                                        this.m_CSBase.Can29Answer(9, CmdNr, cmdSubNr, procID, errorCode, new object[] { component });
+                                        this.m_CSBase.Can29Answer(8, CmdNr, cmdSubNr, procID, errorCode, new object[] { component });
                                     }
                                 }
                                 else
