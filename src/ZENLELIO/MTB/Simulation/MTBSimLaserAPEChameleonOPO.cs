@@ -55,6 +55,7 @@ namespace ZENLELIO.MTB.Simulation
         /// </summary>
         public void Dispose()
         {
+            m_OptimizationLoopTimer.Close();
         }
 
         /// <summary>

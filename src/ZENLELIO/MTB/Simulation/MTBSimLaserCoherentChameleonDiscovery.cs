@@ -134,7 +134,7 @@ namespace ZENLELIO.MTB.Simulation
                 // Read states
                 case "?S":
                 case "?SHUTTER":
-                    SendAnswer("10", cmd, procID);
+                    SendAnswer(m_Shutter1IsOpen ? "1" : "0", cmd, procID);
                     return true;
 
                 case "?S1":
@@ -261,7 +261,7 @@ namespace ZENLELIO.MTB.Simulation
                     return true;
 
                 case "?MW":
-                case "?MINIMUM WAVELENGT":
+                case "?MINIMUM WAVELENGTH":
                     SendAnswer("1030", cmd, procID);
                     return true;
 
