@@ -102,7 +102,7 @@ namespace ZENLELIO.MTB.Simulation
                         data[i] = checked((byte)Number(words[6 + i]));
                     }
                     CZComPort port = Connect(CZCom_PortType.CZCOM_PORT_CAN, Number(words[1]));
-                    short destAddr = (short)Number(words[2]), cmdClass = (short)Number(words[3]), cmdNr = (short)Number(words[4]), cmdSubNr = (short)Number(words[5]);
+                    short destAddr = checked((short)Number(words[2])), cmdClass = checked((short)Number(words[3])), cmdNr = checked((short)Number(words[4])), cmdSubNr = checked((short)Number(words[5]));
                     sending = true;
                     port.SendMsg(destAddr, cmdClass, cmdNr, cmdSubNr, HostProcID, 0, data);
                 }
